@@ -37,6 +37,8 @@ namespace SerwerGT
                 }
                 ConnectionToDB = new SQLiteConnection(String.Format("Data Source={0};version={1};", PathToDB, 3));
                 ConnectionToDB.Open();
+                if (GetValueSQL("SELECT name FROM sqlite_master WHERE name = 'konfig'") == null)
+                    SQLCmd(System.IO.File.ReadAllText(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "konfig.sql")));
             }
             catch (Exception e)
             {
@@ -49,11 +51,11 @@ namespace SerwerGT
         /// Returns the affected row count, -1 on a unique-constraint error and 0 on any other
         /// error, so 0 is ambiguous.
         /// </summary>
-        public int SQLCmd(String Command)
+        public int SQLCmd(String Command, params object[] p)
         {
             try
             {
-                SQLiteCommand cmd = new SQLiteCommand(Command, ConnectionToDB);
+                SQLiteCommand cmd = Polecenie(Command, p);
                 int a = 0;
 
                 a = cmd.ExecuteNonQuery();
@@ -67,9 +69,9 @@ namespace SerwerGT
             }
         }
 
-        public object GetValueSQL(String Command)
+        public object GetValueSQL(String Command, params object[] p)
         {
-            SQLiteCommand cmd = new SQLiteCommand(Command, ConnectionToDB);
+            SQLiteCommand cmd = Polecenie(Command, p);
             try
             {
                 var _a = cmd.ExecuteScalar();
@@ -86,13 +88,13 @@ namespace SerwerGT
         /// <summary>
         /// Returns null on failure, so callers must check before reading rows.
         /// </summary>
-        public DataTable GetDTFromDB(String SQLCommand)
+        public DataTable GetDTFromDB(String SQLCommand, params object[] p)
         {
             DataTable dt = new DataTable();
             try
             {
                 
-                SQA.SelectCommand = new SQLiteCommand(SQLCommand, ConnectionToDB);
+                SQA.SelectCommand = Polecenie(SQLCommand, p);
                 
                 SQA.Fill(dt);
                 
@@ -108,6 +110,17 @@ namespace SerwerGT
                 return null;
             }
             return dt;
+        }
+
+        /// <summary>
+        /// The values p are the parameters @p0, @p1, ... of the command.
+        /// </summary>
+        SQLiteCommand Polecenie(String Command, object[] p)
+        {
+            SQLiteCommand cmd = new SQLiteCommand(Command, ConnectionToDB);
+            for (int i = 0; i < p.Length; i++)
+                cmd.Parameters.AddWithValue("@p" + i, p[i]);
+            return cmd;
         }
 
         public void CloseConnectionDB()
@@ -186,7 +199,7 @@ namespace SerwerGT
                 }
 
                 opcje.o.verDB = verDB;
-                opcje.Save(new d<int>(opcje.o.verDB));
+                opcje.Save(new { opcje.o.verDB });
             }
 
         }

@@ -38,6 +38,13 @@ namespace SerwerGT {
         }
 
 
+        /// <summary>
+        /// The database of a company on the ERP stand-in (stubs/).
+        /// </summary>
+        public static string PlikPodmiotu(string podmiot) {
+            return System.IO.Path.Combine("erp", podmiot + ".db");
+        }
+
         public virtual string GetNIP() {
             return null;
         }

@@ -1030,7 +1030,7 @@ namespace SerwerGT
             #endregion
         }
 
-        public static void WriteLogGT(string terminal, string text, string exp)
+        public static void WriteLogGT(string terminal, string text, string exp = null)
         {
             #region Zapis
             try
@@ -1068,27 +1068,10 @@ namespace SerwerGT
         #endregion
 
         /// <summary>
-        /// The main thread runs as a single-threaded apartment, which Windows Forms needs for the
-        /// message processing in the loop below.
+        /// Reads the switches and the registry value that choose the ERP.
         /// </summary>
-        [STAThread]
-        public static void Main(string[] args)
+        public static void CzytajUstawienia(string[] args)
         {
-            System.Threading.Mutex mMutex = null;
-            try
-            {
-                // The named mutex lets only one server run per machine session. If another process
-                // already owns it, WaitOne waits 1000 ms and then returns false, so this instance
-                // exits before it opens any log or file. If creating the mutex throws, startup
-                // goes on without that guard.
-                mMutex = new System.Threading.Mutex(true, "XMAGSERVER_Telnelix_Soft");
-                if (!mMutex.WaitOne(1000))
-                {
-                    return;
-                }
-            }
-            catch { }
-
             // The switches are positional: "/d" counts only as the first argument and "/navireo"
             // only as the second. "/navireo" given alone is therefore ignored.
             if (args.Length > 0)
@@ -1127,6 +1110,31 @@ namespace SerwerGT
             if (GM == "optima")
                 jakiGM = JakiGM.Optima;
             #endregion
+        }
+
+        /// <summary>
+        /// The main thread runs as a single-threaded apartment, which Windows Forms needs for the
+        /// message processing in the loop below.
+        /// </summary>
+        [STAThread]
+        public static void Main(string[] args)
+        {
+            System.Threading.Mutex mMutex = null;
+            try
+            {
+                // The named mutex lets only one server run per machine session. If another process
+                // already owns it, WaitOne waits 1000 ms and then returns false, so this instance
+                // exits before it opens any log or file. If creating the mutex throws, startup
+                // goes on without that guard.
+                mMutex = new System.Threading.Mutex(true, "XMAGSERVER_Telnelix_Soft");
+                if (!mMutex.WaitOne(1000))
+                {
+                    return;
+                }
+            }
+            catch { }
+
+            CzytajUstawienia(args);
 
             #region Zapis logów
             try

@@ -1,6 +1,6 @@
 using ADODB;
 using CDNBase;
-using CDNHLMN;
+using CDNHlmn;
 using CDNTwrb1;
 using System.Data;
 using System.Data.OleDb;

@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
-using orders;
+using static SerwerGT.orders;
 using CDNBase;
 using ProtoBuf;
 using InsERT;
@@ -275,7 +275,7 @@ namespace SerwerGT
                     try
                     {
                         PodArkuszInwElem ece = (PodArkuszInwElem)anp.PodArkElementy.AddNew(null);
-                        Towar t = (Towar)tc["Twr_TwrId=" + p.id_towaru];
+                        CDNTwrb1.Towar t = (CDNTwrb1.Towar)tc["Twr_TwrId=" + p.id_towaru];
                         ece.Towar = t;
                         ece.TwrId = p.id_towaru;
                         ece.TwrEAN = t.EAN;

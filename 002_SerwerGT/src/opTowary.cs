@@ -41,9 +41,9 @@ namespace SerwerGT
                     //szukanie po kodzie ean wyrobu pomocniczego
                     try
                     {
-                        string sqlTekstRs = "SELECT Twr_EAN FROM CDN.Towary INNER JOIN CDN.TwrEan ON TwE_TwrID = Twr_TwrId AND TwE_EAN='" + SqlTekst(pt.ean) + "'";
+                        string sqlTekstEan = "SELECT Twr_EAN FROM CDN.Towary INNER JOIN CDN.TwrEan ON TwE_TwrID = Twr_TwrId AND TwE_EAN='" + SqlTekst(pt.ean) + "'";
 
-                        PomRs.Open(sqlTekstRs, optimaStatic.Sesja.Connection, CursorTypeEnum.adOpenStatic, LockTypeEnum.adLockOptimistic, 1);
+                        PomRs.Open(sqlTekstEan, optimaStatic.Sesja.Connection, CursorTypeEnum.adOpenStatic, LockTypeEnum.adLockOptimistic, 1);
 
                         OleDbDataAdapter da = new OleDbDataAdapter();
                         DataTable dt = new DataTable();

@@ -179,7 +179,7 @@ namespace SerwerGT
 			}
 			// The settings file is looked up only when no path is stored yet, first under common
 			// application data, then under the user's application data.
-			if (Program.jakiGM == Program.JakiGM.Gratyfikant && string.IsNullOrEmpty(opcje.o.pathXML) && !Program.navireo)
+			if (Program.jakiGM == Program.JakiGM.Subiekt && string.IsNullOrEmpty(opcje.o.pathXML) && !Program.navireo)
 			{
 				string text = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
 				text += "\\Insert\\Insert GT\\subiekt.xml";

@@ -11,8 +11,8 @@ using System.Text.RegularExpressions;
 using CDNTwrb1;
 using CDNHeal2;
 using CDNHeal;
-using orders;
-using threadServer;
+using static SerwerGT.orders;
+using static SerwerGT.threadServer;
 
 
 namespace SerwerGT
@@ -150,7 +150,7 @@ namespace SerwerGT
             return new towary(login, optimaStatic.Sesja.Connection).WyslijWielokody<T>(t.SqlPobierzTowary(pt, towary.JakieZapytanieTowary.tylkoWielokody, this), optimaStatic.Sesja.Connection);
         }
 
-        public override T ZalozTowary<T>(List<Towar> towary)
+        public override T ZalozTowary<T>(List<orders.Towar> towary)
         {
             opTowary t = new opTowary();
             return t.ZalozTowary<T>(towary, login);

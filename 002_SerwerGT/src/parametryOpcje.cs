@@ -114,6 +114,7 @@ namespace SerwerGT
             o.domyslnaIlosc = Convert.ToDouble(opcje.o.domyslnaIlosc);
             o.kodyObce = opcje.o.kodyObce;
             o.kodJakoSymbol = opcje.o.kodJakoSymbol;
+            o.wlaczKodyWazone = opcje.o.wlaczKodyWazone;
             return (T)Convert.ChangeType(o, typeof(T));
 
         }

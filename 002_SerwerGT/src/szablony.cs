@@ -53,11 +53,11 @@ namespace SerwerGT
                         break;
                     case Program.JakiGM.Optima:
                         o.id_cena1 = 5;
-                        Save(new a<int>(o.id_cena1), podmiot);
+                        Save(new { o.id_cena1 }, podmiot);
                         break;
                 }
                 o.zainicjowany = true;
-                Save(new c<bool>(o.zainicjowany), podmiot);
+                Save(new { o.zainicjowany }, podmiot);
             }
         }
 

@@ -1,0 +1,108 @@
+// Stand-in for ADODB, Microsoft's COM data library (not available outside Windows).
+// A small working replacement: Recordset.Open really runs the SQL through System.Data.SQLite
+// on the database file of a Connection. Integers come back as Int32 and reals as Decimal,
+// as SQL Server's int and numeric columns do.
+using System;
+using System.Data;
+using System.Data.SQLite;
+
+namespace ADODB
+{
+    public enum CursorTypeEnum { adOpenUnspecified = -1, adOpenForwardOnly = 0, adOpenKeyset = 1, adOpenDynamic = 2, adOpenStatic = 3 }
+    public enum LockTypeEnum { adLockUnspecified = -1, adLockReadOnly = 1, adLockPessimistic = 2, adLockOptimistic = 3, adLockBatchOptimistic = 4 }
+
+    /// <summary>
+    /// A SQLite database file; its tables are reachable also as CDN.table, as the ERP's SQL names them.
+    /// </summary>
+    public class Connection
+    {
+        public SQLiteConnection Polaczenie;
+
+        public Connection(string plik)
+        {
+            if (!System.IO.File.Exists(plik))
+                throw new System.IO.FileNotFoundException("Brak bazy: " + plik);
+            Polaczenie = new SQLiteConnection(string.Format("Data Source={0};version=3;", plik));
+            Polaczenie.Open();
+            var cmd = new SQLiteCommand("ATTACH DATABASE @plik AS CDN", Polaczenie);
+            cmd.Parameters.AddWithValue("@plik", plik);
+            cmd.ExecuteNonQuery();
+        }
+
+        public void Close()
+        {
+            Polaczenie.Close();
+        }
+    }
+
+    public class Field
+    {
+        internal object wartosc;
+        public object Value { get { return wartosc; } }
+    }
+
+    public class Fields
+    {
+        internal DataRow wiersz;
+        public Field this[object nazwa]
+        {
+            get
+            {
+                if (wiersz == null) throw new InvalidOperationException("BOF lub EOF");
+                object v = nazwa is int ? wiersz[(int)nazwa] : wiersz[nazwa.ToString()];
+                if (v is long && (long)v >= int.MinValue && (long)v <= int.MaxValue) v = (int)(long)v;
+                if (v is double) v = Convert.ToDecimal(v);
+                return new Field { wartosc = v };
+            }
+        }
+    }
+
+    public class Recordset
+    {
+        DataTable dane;
+        int pozycja;
+        public Fields Fields = new Fields();
+
+        /// <summary>
+        /// A SELECT is read whole; any other statement is executed.
+        /// </summary>
+        public void Open(string sql, object polaczenie, CursorTypeEnum kursor, LockTypeEnum blokada, int opcje)
+        {
+            var cmd = new SQLiteCommand(sql, ((Connection)polaczenie).Polaczenie);
+            dane = new DataTable();
+            if (sql.TrimStart().StartsWith("SELECT", StringComparison.OrdinalIgnoreCase))
+                new SQLiteDataAdapter(cmd).Fill(dane);
+            else
+                cmd.ExecuteNonQuery();
+            Ustaw(0);
+        }
+
+        void Ustaw(int p)
+        {
+            pozycja = p;
+            Fields.wiersz = pozycja < dane.Rows.Count ? dane.Rows[pozycja] : null;
+        }
+
+        public bool EOF { get { return dane == null || pozycja >= dane.Rows.Count; } }
+
+        public void MoveFirst()
+        {
+            if (dane == null || dane.Rows.Count == 0) throw new InvalidOperationException("BOF lub EOF");
+            Ustaw(0);
+        }
+
+        public void MoveNext()
+        {
+            if (EOF) throw new InvalidOperationException("BOF lub EOF");
+            Ustaw(pozycja + 1);
+        }
+
+        public void Close()
+        {
+            dane = null;
+            Fields.wiersz = null;
+        }
+    }
+
+    public class RecordsetClass : Recordset { }
+}
