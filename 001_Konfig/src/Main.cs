@@ -510,7 +510,7 @@ namespace Konfig
                 case SerwerGT.Program.JakiGM.Optima:
                     gm = "Optima";
                     break;
-                case SerwerGT.Program.JakiGM.Navireo:
+                case SerwerGT.Program.JakiGM.Nexo:
                     gm = "Nexo";
                     break;
             }

@@ -62,6 +62,14 @@ namespace SerwerGT.sql
             return DB.db.SQLCmd(string.Format("INSERT INTO terminale ({0}, czas) VALUES ({1}, @p0)", kolumny, wartosci), DateTime.Now);
         }
 
+        /// <summary>
+        /// Stores the activation key of the terminal, with the token it was given for.
+        /// </summary>
+        public void ZapiszKlucz(int pid, string ak, string token)
+        {
+            DB.db.SQLCmd("UPDATE terminale SET ak = @p0, token = @p1 WHERE pid = @p2", ak, token, pid);
+        }
+
         public void SetLoginStatus(int zalogowany, string device_id, string nip)
         {
             DB.db.SQLCmd("UPDATE terminale SET zalogowany = @p0, czas = @p1 WHERE device_id = @p2 AND nip = @p3", zalogowany, DateTime.Now, device_id, nip);
@@ -214,6 +222,14 @@ namespace SerwerGT.sql
         public DataTable Fill(string podmiot)
         {
             return DB.db.GetDTFromDB(string.Format("SELECT id, nazwa FROM {0} WHERE podmiot = @p0 ORDER BY id", tabela), podmiot);
+        }
+
+        /// <summary>
+        /// The companies whose prices were read at a terminal's login.
+        /// </summary>
+        public DataTable Podmioty()
+        {
+            return DB.db.GetDTFromDB(string.Format("SELECT DISTINCT podmiot FROM {0} ORDER BY podmiot", tabela));
         }
 
         public void Delete(string podmiot)
