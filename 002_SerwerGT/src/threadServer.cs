@@ -292,7 +292,7 @@ namespace SerwerGT
             login.device_id = System.Text.RegularExpressions.Regex.Replace(login.device_id.ToUpper(), "[^0-9A-Z]", "");
             if (login.order == "LogujTylko")
             {
-                if (String.IsNullOrEmpty(nip))
+                if (Terminal.pid == 0)
                 {
                     if (String.IsNullOrEmpty(nip)) return;
                     sql.Info info = new sql.Info();
