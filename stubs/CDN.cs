@@ -106,7 +106,7 @@ namespace CDNBase
                 return;
             }
             if (rodzic != null) wiersz[kolumnaRodzica] = rodzic.ID;
-            if (wiersz.Table.Columns.Contains("Twr_Ts_Mod")) wiersz["Twr_Ts_Mod"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            if (wiersz.Table.Columns.Contains("Twr_Ts_Mod")) wiersz["Twr_Ts_Mod"] = DateTime.Now;
             var kolumny = wiersz.Table.Columns.Cast<DataColumn>().Skip(1).ToList();
             for (int i = 0; i < kolumny.Count; i++)
                 cmd.Parameters.AddWithValue("@p" + i, wiersz[kolumny[i]]);
@@ -382,8 +382,8 @@ namespace CDNHlmn
             get { return Convert.ToInt32(Daj("TrN_TypDokumentu")); }
             set { Ustaw("TrN_TypDokumentu", value); Ustaw("TrN_NumerPelny", string.Format("{0}/{1}", value, Daj("TrN_NumerNr"))); }
         }
-        public DateTime DataDok { get { return Convert.ToDateTime(Daj("TrN_DataDok")); } set { Ustaw("TrN_DataDok", value.ToString("yyyy-MM-dd")); } }
-        public DateTime DataWys { get { return Convert.ToDateTime(Daj("TrN_DataWys")); } set { Ustaw("TrN_DataWys", value.ToString("yyyy-MM-dd")); } }
+        public DateTime DataDok { get { return Convert.ToDateTime(Daj("TrN_DataDok")); } set { Ustaw("TrN_DataDok", value.Date); } }
+        public DateTime DataWys { get { return Convert.ToDateTime(Daj("TrN_DataWys")); } set { Ustaw("TrN_DataWys", value.Date); } }
         public string Opis { get { return (string)Daj("TrN_Opis"); } set { Ustaw("TrN_Opis", value); } }
         public string Uwagi { get { return Opis; } set { Opis = value; } }
         public string NumerPelny { get { return (string)Daj("TrN_NumerPelny"); } }
