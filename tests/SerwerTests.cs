@@ -232,5 +232,24 @@ namespace Tests
             Assert.Equal(0, t.Receive<threadServer.Err>().err);
             Assert.Empty(t.Receive<List<orders.Uzytkownik>>() ?? new List<orders.Uzytkownik>());
         }
+
+        [Fact]
+        public void Timer_oznacza_nieaktywne_terminale_i_zeruje_wersje_testowa_bez_dat()
+        {
+            Pomoc.NowaBaza();
+            new sql.Terminale().Insert("nazwa, device_id, nip, zalogowany", "'T1', 'AB12CD', '5261040827', 1");
+            new sql.Terminale().Insert("nazwa, device_id, nip, zalogowany", "'T2', 'EF34', '5261040827', 1");
+            DB.db.SQLCmd("UPDATE terminale SET czas = datetime('now', 'LocalTime', '-1 minute') WHERE nazwa = 'T1'");
+            new sql.Startery { ilosc_dni = 20 }.InsertOrUpdate("5261040827");
+            var rs = new rootServer();
+            typeof(rootServer).GetField("ileRazy4", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(rs, 1);
+            var tm = (System.Windows.Forms.Timer)typeof(rootServer).GetField("tm", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(rs);
+            typeof(rootServer).GetMethod("Tm_Tick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(rs, new object[] { null, EventArgs.Empty });
+            tm.Enabled = false;
+            Assert.Equal(new[] { "T1 0", "T2 1" }, new sql.Terminale().Fill().Rows.Cast<DataRow>().Select(r => r["nazwa"] + " " + r["zalogowany"]));
+            var s = new sql.Startery();
+            s.Fill("5261040827");
+            Assert.Equal(0, s.ilosc_dni);
+        }
     }
 }

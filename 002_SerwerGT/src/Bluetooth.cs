@@ -26,12 +26,14 @@ namespace SerwerGT
             {
                 listener = new TcpListener(opcje.o.port);
                 listener.Start();
-                thread = new System.Threading.Thread(process);
-                thread.Start();
-                Thread.Sleep(10);
+                // The timer is started before the listener's thread pumps messages: under Mono it
+                // does not tick otherwise.
                 tm.Enabled = true;
                 tm.Interval = 10000;
                 tm.Tick += Tm_Tick;
+                thread = new System.Threading.Thread(process);
+                thread.Start();
+                Thread.Sleep(10);
             }
             catch (System.Exception ex)
             {
