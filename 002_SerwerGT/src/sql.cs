@@ -86,7 +86,8 @@ namespace SerwerGT.sql
 
         /// <summary>
         /// The licence of a terminal: its key when the key is valid for its device and NIP,
-        /// otherwise the trial of its company. A blocked terminal has none.
+        /// otherwise the trial of its company. A blocked terminal has none. From license.startData
+        /// on, keys are annual; a key of the old kind asks for a new one.
         /// </summary>
         public JakaLicencja Licencja(string device_id, string nip, out string msg)
         {
@@ -97,15 +98,22 @@ namespace SerwerGT.sql
             if (l.LicencjaRoczna() && !String.IsNullOrEmpty(ak))
             {
                 if (!l.CheckActiveKey2(ak))
-                    return l.CheckActiveKey(ak) ? JakaLicencja.NowaRoczna : JakaLicencja.Brak;
-                l.DecodeActiveKey2(ak, out klucz, out kluczNip, out sn);
-                if (kluczNip != nip || sn != device_id) return JakaLicencja.Brak;
-                DateTime data = Convert.ToDateTime(klucz);
-                if (data < DateTime.Today) return JakaLicencja.Przeterminowana;
-                msg = klucz;
-                return (data - DateTime.Today).TotalDays <= 14 ? JakaLicencja.KonczySie : JakaLicencja.Pelna;
+                {
+                    if (l.CheckActiveKey(ak)) return JakaLicencja.NowaRoczna;
+                }
+                else
+                {
+                    l.DecodeActiveKey2(ak, out klucz, out kluczNip, out sn);
+                    if (kluczNip == nip && sn == device_id)
+                    {
+                        DateTime data = Convert.ToDateTime(klucz);
+                        if (data < DateTime.Today) return JakaLicencja.Przeterminowana;
+                        msg = klucz;
+                        return (data - DateTime.Today).TotalDays <= 14 ? JakaLicencja.KonczySie : JakaLicencja.Pelna;
+                    }
+                }
             }
-            if (!String.IsNullOrEmpty(ak) && l.CheckActiveKey(ak))
+            else if (!String.IsNullOrEmpty(ak) && l.CheckActiveKey(ak))
             {
                 l.DecodeActiveKey(ak, out klucz, out kluczNip, out sn);
                 if (kluczNip == nip && sn == device_id) return JakaLicencja.Pelna;

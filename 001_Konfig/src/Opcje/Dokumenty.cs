@@ -24,9 +24,7 @@ namespace Konfig.Opcje
         public Dokumenty()
         {
             opcje.Load();
-            podmiot = Wybor("Podmiot");
-            foreach (DataRow r in new SerwerGT.sql.Ceny().Podmioty().Rows)
-                podmiot.Items.Add(r["podmiot"].ToString());
+            podmiot = Podmiot(WczytajPodmiot);
             id_ceny_dok = Wybor("Cena na dokumencie");
             cena_dok_brutto = Wybor("Cena dokumentu");
             zeruj_stany_RWPW = Znacznik("Zeruj stany RW/PW", true);
@@ -41,7 +39,6 @@ namespace Konfig.Opcje
             opak1 = Tekst("Opakowanie 1", opcje.o.opak1);
             opak2 = Tekst("Opakowanie 2", opcje.o.opak2);
             opak3 = Tekst("Opakowanie 3", opcje.o.opak3);
-            podmiot.SelectedIndexChanged += (s, e) => WczytajPodmiot();
             podmiot.SelectedItem = opcje.o.ostatniPodmiot;
             Zakoncz("Dokumenty");
         }
@@ -60,7 +57,6 @@ namespace Konfig.Opcje
         void WczytajPodmiot()
         {
             string p = podmiot.SelectedItem.ToString();
-            szablony.Load(p);
             List<Pozycja> ceny = new List<Pozycja>();
             foreach (DataRow r in new SerwerGT.sql.CenyDokumenty().Fill(p).Rows)
                 ceny.Add(new Pozycja { id = System.Convert.ToInt32(r["id"]), nazwa = r["nazwa"].ToString() });
@@ -83,12 +79,8 @@ namespace Konfig.Opcje
 
         public override bool Zapisz()
         {
-            if (podmiot.SelectedItem == null)
-            {
-                komunikat.Text = "Wybierz podmiot";
-                return false;
-            }
-            string p = podmiot.SelectedItem.ToString();
+            string p = ZapiszPodmiot(podmiot);
+            if (p == null) return false;
             szablony.o.id_ceny_dok = Wybrana(id_ceny_dok);
             szablony.o.cena_dok_brutto = Wybrana(cena_dok_brutto);
             szablony.o.zeruj_stany_RWPW = zeruj_stany_RWPW.Checked;
@@ -113,7 +105,6 @@ namespace Konfig.Opcje
             szablony.Save(new { szablony.o.pole2 }, p);
             szablony.Save(new { szablony.o.pole3 }, p);
             szablony.Save(new { szablony.o.id_pole_poz_dok1 }, p);
-            opcje.o.ostatniPodmiot = p;
             opcje.o.zamowieniaRoznicowe = zamowieniaRoznicowe.Checked;
             opcje.o.nowePozycjeKompletacja = nowePozycjeKompletacja.Checked;
             opcje.o.KompletneKompletacje = KompletneKompletacje.Checked;
@@ -121,7 +112,6 @@ namespace Konfig.Opcje
             opcje.o.opak1 = opak1.Text;
             opcje.o.opak2 = opak2.Text;
             opcje.o.opak3 = opak3.Text;
-            opcje.Save(new { opcje.o.ostatniPodmiot });
             opcje.Save(new { opcje.o.zamowieniaRoznicowe });
             opcje.Save(new { opcje.o.nowePozycjeKompletacja });
             opcje.Save(new { opcje.o.KompletneKompletacje });

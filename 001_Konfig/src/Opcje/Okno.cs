@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
+using SerwerGT;
 using System.Windows.Forms;
 
 namespace Konfig.Opcje
@@ -77,6 +79,33 @@ namespace Konfig.Opcje
         protected static int Wybrana(ComboBox c)
         {
             return c.SelectedItem == null ? -1 : ((Pozycja)c.SelectedItem).id;
+        }
+
+        /// <summary>
+        /// A company of those the local database knows; choosing one loads its template.
+        /// </summary>
+        protected ComboBox Podmiot(Action wczytaj)
+        {
+            ComboBox c = Pole("Podmiot", new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList });
+            foreach (DataRow r in new SerwerGT.sql.Ceny().Podmioty().Rows)
+                c.Items.Add(r["podmiot"].ToString());
+            c.SelectedIndexChanged += (s, e) => { szablony.Load(c.SelectedItem.ToString()); wczytaj(); };
+            return c;
+        }
+
+        /// <summary>
+        /// The chosen company, remembered as the last one; null when none is chosen.
+        /// </summary>
+        protected string ZapiszPodmiot(ComboBox c)
+        {
+            if (c.SelectedItem == null)
+            {
+                komunikat.Text = "Wybierz podmiot";
+                return null;
+            }
+            opcje.o.ostatniPodmiot = c.SelectedItem.ToString();
+            opcje.Save(new { opcje.o.ostatniPodmiot });
+            return opcje.o.ostatniPodmiot;
         }
 
         /// <summary>

@@ -18,9 +18,7 @@ namespace Konfig.Opcje
         public Towary()
         {
             opcje.Load();
-            podmiot = Pole("Podmiot", new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList });
-            foreach (DataRow r in new SerwerGT.sql.Ceny().Podmioty().Rows)
-                podmiot.Items.Add(r["podmiot"].ToString());
+            podmiot = Podmiot(WczytajPodmiot);
             id_cena1 = Pole("Cena 1", new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList });
             id_cena2 = Pole("Cena 2", new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList });
             id_cena3 = Pole("Cena 3", new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList });
@@ -30,7 +28,6 @@ namespace Konfig.Opcje
             id_pole4 = Pole("Pole 4", new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList });
             kod_dostawcy = Znacznik("Kod dostawcy", opcje.o.kod_dostawcy);
             domyslnaNazwa = Tekst("Domyślna nazwa", opcje.o.domyslnaNazwa);
-            podmiot.SelectedIndexChanged += (s, e) => WczytajPodmiot();
             podmiot.SelectedItem = opcje.o.ostatniPodmiot;
             Zakoncz("Towary");
         }
@@ -41,7 +38,6 @@ namespace Konfig.Opcje
         void WczytajPodmiot()
         {
             string p = podmiot.SelectedItem.ToString();
-            szablony.Load(p);
             List<Pozycja> ceny = new List<Pozycja> { new Pozycja { id = -1, nazwa = "" } };
             foreach (DataRow r in new SerwerGT.sql.Ceny().Fill(p).Rows)
                 if (System.Convert.ToInt32(r["id"]) != -1)
@@ -58,12 +54,8 @@ namespace Konfig.Opcje
 
         public override bool Zapisz()
         {
-            if (podmiot.SelectedItem == null)
-            {
-                komunikat.Text = "Wybierz podmiot";
-                return false;
-            }
-            string p = podmiot.SelectedItem.ToString();
+            string p = ZapiszPodmiot(podmiot);
+            if (p == null) return false;
             szablony.o.id_cena1 = Wybrana(id_cena1);
             szablony.o.id_cena2 = Wybrana(id_cena2);
             szablony.o.id_cena3 = Wybrana(id_cena3);
@@ -78,10 +70,8 @@ namespace Konfig.Opcje
             szablony.Save(new { szablony.o.id_pole2 }, p);
             szablony.Save(new { szablony.o.id_pole3 }, p);
             szablony.Save(new { szablony.o.id_pole4 }, p);
-            opcje.o.ostatniPodmiot = p;
             opcje.o.kod_dostawcy = kod_dostawcy.Checked;
             opcje.o.domyslnaNazwa = domyslnaNazwa.Text;
-            opcje.Save(new { opcje.o.ostatniPodmiot });
             opcje.Save(new { opcje.o.kod_dostawcy });
             opcje.Save(new { opcje.o.domyslnaNazwa });
             return true;
