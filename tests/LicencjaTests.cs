@@ -50,6 +50,10 @@ namespace Tests
             Assert.Equal(Terminale.JakaLicencja.Brak, Licencja());
             Trial(5);
             Assert.Equal(Terminale.JakaLicencja.Czasowa, Licencja());
+            string obcy = "ABCDEFG0AHIJKLMNOPQRSTUVWXYZ12345605";
+            Assert.True(new license().CheckActiveKey(obcy));
+            DB.db.SQLCmd("UPDATE terminale SET ak = @p0", obcy);
+            Assert.Equal(Terminale.JakaLicencja.Czasowa, Licencja());
             DB.db.SQLCmd("UPDATE terminale SET blokada = 1");
             Assert.Equal(Terminale.JakaLicencja.Brak, Licencja());
         }

@@ -95,29 +95,35 @@ namespace SerwerGT.sql
             if (!Fill(device_id, nip) || blokada > 0) return JakaLicencja.Brak;
             license l = new license();
             string klucz, kluczNip, sn;
-            if (l.LicencjaRoczna() && !String.IsNullOrEmpty(ak))
+            // A key that cannot be read counts as none (the server would go on past a failed check).
+            try
             {
-                if (!l.CheckActiveKey2(ak))
+                if (l.LicencjaRoczna() && !String.IsNullOrEmpty(ak))
                 {
-                    if (l.CheckActiveKey(ak)) return JakaLicencja.NowaRoczna;
-                }
-                else
-                {
-                    l.DecodeActiveKey2(ak, out klucz, out kluczNip, out sn);
-                    if (kluczNip == nip && sn == device_id)
+                    if (!l.CheckActiveKey2(ak))
                     {
-                        DateTime data = Convert.ToDateTime(klucz);
-                        if (data < DateTime.Today) return JakaLicencja.Przeterminowana;
-                        msg = klucz;
-                        return (data - DateTime.Today).TotalDays <= 14 ? JakaLicencja.KonczySie : JakaLicencja.Pelna;
+                        if (l.CheckActiveKey(ak)) return JakaLicencja.NowaRoczna;
+                    }
+                    else
+                    {
+                        l.DecodeActiveKey2(ak, out klucz, out kluczNip, out sn);
+                        if (kluczNip == nip && sn == device_id)
+                        {
+                            DateTime data = Convert.ToDateTime(klucz);
+                            if (data < DateTime.Today) return JakaLicencja.Przeterminowana;
+                            msg = klucz;
+                            return (data - DateTime.Today).TotalDays <= 14 ? JakaLicencja.KonczySie : JakaLicencja.Pelna;
+                        }
                     }
                 }
+                else if (!String.IsNullOrEmpty(ak) && l.CheckActiveKey(ak))
+                {
+                    l.DecodeActiveKey(ak, out klucz, out kluczNip, out sn);
+                    if (kluczNip == nip && sn == device_id) return JakaLicencja.Pelna;
+                }
             }
-            else if (!String.IsNullOrEmpty(ak) && l.CheckActiveKey(ak))
-            {
-                l.DecodeActiveKey(ak, out klucz, out kluczNip, out sn);
-                if (kluczNip == nip && sn == device_id) return JakaLicencja.Pelna;
-            }
+            catch
+            { }
             Startery s = new Startery();
             if (!s.Fill(nip)) return JakaLicencja.Brak;
             msg = s.ilosc_dni.ToString();
