@@ -1,6 +1,7 @@
 using System;
 using System.Data.SQLite;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using SerwerGT;
@@ -17,6 +18,12 @@ namespace Tests
     {
         public static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
 
+        /// <summary>
+        /// The settings as the programs start with them, before any test changed them.
+        /// </summary>
+        static readonly System.Collections.Generic.Dictionary<System.Reflection.FieldInfo, object> Domyslne =
+            typeof(opcje.o).GetFields().Concat(typeof(szablony.o).GetFields()).ToDictionary(f => f, f => f.GetValue(null));
+
         public static string NowaBaza()
         {
             string dir = Path.Combine(Path.GetTempPath(), "xmag_" + Guid.NewGuid().ToString("N"));
@@ -26,7 +33,7 @@ namespace Tests
             SerwerGT.Program.navireo = false;
             SerwerGT.Program.jakiGM = SerwerGT.Program.JakiGM.Subiekt;
             opcje.nr_szablonu = 1;
-            opcje.o.zainicjowany = false;
+            foreach (var d in Domyslne) d.Key.SetValue(null, d.Value);
             new DB().OpenDB();
             return dir;
         }
