@@ -48,7 +48,7 @@ namespace Konfig
         /// <summary>
         /// The licence of a terminal in words.
         /// </summary>
-        public static string OpisLicencji(DataRow r)
+        static string OpisLicencji(DataRow r)
         {
             string msg;
             var l = new SerwerGT.sql.Terminale().Licencja(r["device_id"].ToString(), r["nip"].ToString(), out msg);

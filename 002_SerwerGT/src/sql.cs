@@ -11,11 +11,7 @@ namespace SerwerGT.sql
         public enum JakaLicencja { Brak, Czasowa, CzasowaSkonczona, Pelna, Przeterminowana, KonczySie, NowaRoczna }
 
         public int pid;
-        public string nazwa;
-        public string device_id;
-        public string nip;
         public string ak;
-        public string token;
         public int blokada;
 
         public DataTable Fill()
@@ -39,11 +35,7 @@ namespace SerwerGT.sql
             if (dt == null || dt.Rows.Count == 0) return false;
             DataRow r = dt.Rows[0];
             pid = Convert.ToInt32(r["pid"]);
-            nazwa = r["nazwa"].ToString();
-            device_id = r["device_id"].ToString();
-            nip = r["nip"].ToString();
             ak = r["ak"].ToString();
-            token = r["token"].ToString();
             blokada = r["blokada"] == DBNull.Value ? 0 : Convert.ToInt32(r["blokada"]);
             return true;
         }

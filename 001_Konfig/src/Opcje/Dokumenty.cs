@@ -16,11 +16,6 @@ namespace Konfig.Opcje
         public TextBox opak1, opak2, opak3;
         ComboBox[] flagi, pola;
 
-        ComboBox Wybor(string etykieta)
-        {
-            return Pole(etykieta, new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList });
-        }
-
         public Dokumenty()
         {
             opcje.Load();

@@ -54,9 +54,14 @@ namespace Konfig.Opcje
             return Pole(etykieta, new TextBox { Text = wartosc });
         }
 
+        protected ComboBox Wybor(string etykieta)
+        {
+            return Pole(etykieta, new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList });
+        }
+
         protected ComboBox Lista(string etykieta, IEnumerable<Pozycja> pozycje, int wybrana)
         {
-            ComboBox c = Pole(etykieta, new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList });
+            ComboBox c = Wybor(etykieta);
             Wypelnij(c, pozycje, wybrana);
             return c;
         }
@@ -86,7 +91,7 @@ namespace Konfig.Opcje
         /// </summary>
         protected ComboBox Podmiot(Action wczytaj)
         {
-            ComboBox c = Pole("Podmiot", new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList });
+            ComboBox c = Wybor("Podmiot");
             foreach (DataRow r in new SerwerGT.sql.Ceny().Podmioty().Rows)
                 c.Items.Add(r["podmiot"].ToString());
             c.SelectedIndexChanged += (s, e) => { szablony.Load(c.SelectedItem.ToString()); wczytaj(); };

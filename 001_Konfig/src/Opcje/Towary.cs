@@ -19,13 +19,13 @@ namespace Konfig.Opcje
         {
             opcje.Load();
             podmiot = Podmiot(WczytajPodmiot);
-            id_cena1 = Pole("Cena 1", new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList });
-            id_cena2 = Pole("Cena 2", new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList });
-            id_cena3 = Pole("Cena 3", new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList });
-            id_pole1 = Pole("Pole 1", new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList });
-            id_pole2 = Pole("Pole 2", new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList });
-            id_pole3 = Pole("Pole 3", new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList });
-            id_pole4 = Pole("Pole 4", new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList });
+            id_cena1 = Wybor("Cena 1");
+            id_cena2 = Wybor("Cena 2");
+            id_cena3 = Wybor("Cena 3");
+            id_pole1 = Wybor("Pole 1");
+            id_pole2 = Wybor("Pole 2");
+            id_pole3 = Wybor("Pole 3");
+            id_pole4 = Wybor("Pole 4");
             kod_dostawcy = Znacznik("Kod dostawcy", opcje.o.kod_dostawcy);
             domyslnaNazwa = Tekst("Domyślna nazwa", opcje.o.domyslnaNazwa);
             podmiot.SelectedItem = opcje.o.ostatniPodmiot;
