@@ -1,10 +1,11 @@
 // Stand-in for ADODB, Microsoft's COM data library (not available outside Windows).
 // A small working replacement: Recordset.Open really runs the SQL through System.Data.SQLite
-// on the database file of a Connection. Integers come back as Int32 and reals as Decimal,
-// as SQL Server's int and numeric columns do.
+// on the database file of a Connection, with two T-SQL forms taken as SQL Server takes them.
+// Integers come back as Int32 and reals as Decimal, as SQL Server's int and numeric columns do.
 using System;
 using System.Data;
 using System.Data.SQLite;
+using System.Text.RegularExpressions;
 
 namespace ADODB
 {
@@ -68,6 +69,7 @@ namespace ADODB
         /// </summary>
         public void Open(string sql, object polaczenie, CursorTypeEnum kursor, LockTypeEnum blokada, int opcje)
         {
+            sql = SqlServera(sql);
             var cmd = new SQLiteCommand(sql, ((Connection)polaczenie).Polaczenie);
             dane = new DataTable();
             if (sql.TrimStart().StartsWith("SELECT", StringComparison.OrdinalIgnoreCase))
@@ -75,6 +77,17 @@ namespace ADODB
             else
                 cmd.ExecuteNonQuery();
             Ustaw(0);
+        }
+
+        /// <summary>
+        /// Two T-SQL forms that SQLite does not read, taken as SQL Server takes them:
+        /// SELECT TOP(n) as a row limit, and a number written against AS ("23.0AS").
+        /// </summary>
+        static string SqlServera(string sql)
+        {
+            var top = Regex.Match(sql, @"^\s*SELECT\s+TOP\s*\(\s*(\d+)\s*\)", RegexOptions.IgnoreCase);
+            if (top.Success) sql = "SELECT" + sql.Substring(top.Length) + " LIMIT " + top.Groups[1].Value;
+            return Regex.Replace(sql, @"\b(\d+(\.\d+)?)AS\b", "$1 AS", RegexOptions.IgnoreCase);
         }
 
         void Ustaw(int p)

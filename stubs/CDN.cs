@@ -85,9 +85,12 @@ namespace CDNBase
             return v == DBNull.Value ? null : v;
         }
 
+        /// <summary>
+        /// A text property set to null stores an empty text, as the ERP's objects do (a null BSTR is "").
+        /// </summary>
         protected internal void Ustaw(string kolumna, object v)
         {
-            wiersz[kolumna] = v ?? DBNull.Value;
+            wiersz[kolumna] = v ?? (wiersz.Table.Columns[kolumna].DataType == typeof(string) ? (object)"" : DBNull.Value);
             if (!sesja.zmiany.Contains(this)) sesja.zmiany.Add(this);
         }
 

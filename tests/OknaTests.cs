@@ -31,6 +31,9 @@ namespace Tests
                 o.blokujPowtorzeniaEAN.Checked = true;
                 o.kodyObce.Text = "2";
                 o.kodJakoSymbol.Checked = true;
+                o.domyslnaIlosc.SelectionStart = 0;
+                foreach (char z in "2.5") o.domyslnaIlosc.SetFormated(z);
+                Assert.Equal("2,5", o.domyslnaIlosc.Text);
                 Assert.True(o.Zapisz());
             }
             var t = Terminal(1);
@@ -40,10 +43,12 @@ namespace Tests
             Assert.True(t.blokujPowtorzeniaEAN);
             Assert.Equal(2, t.kodyObce);
             Assert.True(t.kodJakoSymbol);
-            Assert.Equal(1.0, t.domyslnaIlosc);
+            Assert.Equal(2.5, t.domyslnaIlosc);
             opcje.o.dzwiek = true;
+            opcje.o.domyslnaIlosc = 1;
             opcje.Load();
             Assert.False(opcje.o.dzwiek);
+            Assert.Equal(2.5m, opcje.o.domyslnaIlosc);
         }
 
         [Fact]
@@ -136,20 +141,26 @@ namespace Tests
         public void Towary_zapisuja_ceny_i_pola_szablonu_podmiotu()
         {
             Pomoc.NowaBaza();
+            Konfig.Program.jakiGM = SerwerGT.Program.JakiGM.Subiekt;
+            using (var o = new Towary())
+            {
+                o.domyslnaNazwa.Text = "Towar";
+                o.kod_dostawcy.Checked = true;
+                Assert.False(o.Zapisz());
+                Assert.Equal("Wybierz podmiot", o.komunikat.Text);
+            }
+            Assert.Equal("Towar", Terminal(1).domyslnaNazwa);
+            Assert.True(Terminal(1).kod_dostawcy);
             var c = new SerwerGT.sql.Ceny { podmiot = "Firma", nazwa = "Detaliczna" };
             c.InsertOrUpdate(1);
             c.nazwa = "Hurtowa";
             c.InsertOrUpdate(2);
-            Konfig.Program.jakiGM = SerwerGT.Program.JakiGM.Subiekt;
             using (var o = new Towary())
             {
-                Assert.False(o.Zapisz());
-                Assert.Equal("Wybierz podmiot", o.komunikat.Text);
                 Wybierz(o.podmiot, "Firma");
                 Wybierz(o.id_cena1, "Hurtowa");
                 Wybierz(o.id_cena2, "");
                 Wybierz(o.id_pole1, "PKWiU");
-                o.domyslnaNazwa.Text = "Towar";
                 Assert.True(o.Zapisz());
             }
             szablony.o.id_cena1 = 0;
@@ -157,7 +168,6 @@ namespace Tests
             Assert.Equal(2, szablony.o.id_cena1);
             Assert.Equal(-1, szablony.o.id_cena2);
             Assert.Equal((int)suOrders.PolaDodatkowe.PKWiU, szablony.o.id_pole1);
-            Assert.Equal("Towar", Terminal(1).domyslnaNazwa);
             using (var o = new Towary())
                 Assert.Equal("Hurtowa", o.id_cena1.SelectedItem.ToString());
         }

@@ -53,14 +53,16 @@ namespace Tests
         {
             var gm = Optima().gm;
             var k = new orders.Kontrahent { symbol = "ABC", nazwa = "ABC sp. z o.o.", nip = "1234563218", jaki = 2, adres = "Polna 1", miasto = "Kraków", kod = "30-001" };
-            var zalozone = gm.ZalozKontrahentow<List<threadServer.Err>>(new List<orders.Kontrahent> { k });
-            Assert.Equal(0, zalozone[0].err);
+            var prywatny = new orders.Kontrahent { symbol = "NOWAK", nazwa = "Nowak i syn", jaki = 2, miasto = "Gniezno" };
+            var zalozone = gm.ZalozKontrahentow<List<threadServer.Err>>(new List<orders.Kontrahent> { k, prywatny });
+            Assert.Equal(new[] { 0, 0 }, zalozone.Select(z => z.err));
 
             var lista = gm.WyslijKontrahentow<List<orders.Kontrahent>>(new orders.ParamKontrahenci { id = zalozone[0].id });
             var w = Assert.Single(lista);
             Assert.Equal(new object[] { zalozone[0].id, "ABC", "ABC sp. z o.o.", "1234563218", 2, "Polna 1", "Kraków", "30-001" },
                 new object[] { w.id, w.symbol, w.nazwa, w.nip, w.jaki, w.adres, w.miasto, w.kod });
-            Assert.Single(gm.WyslijKontrahentow<List<orders.Kontrahent>>(new orders.ParamKontrahenci()));
+            Assert.Equal(new[] { "ABC 1234563218 Polna 1 30-001", "NOWAK   " },
+                gm.WyslijKontrahentow<List<orders.Kontrahent>>(new orders.ParamKontrahenci()).Select(x => x.symbol + " " + x.nip + " " + x.adres + " " + x.kod));
         }
 
         static orders.Towar Towar(string symbol, string ean)
@@ -82,9 +84,10 @@ namespace Tests
             szablony.SetDefault(SerwerGT.Program.JakiGM.Optima, "Firma");
             szablony.o.id_cena2 = 2;
             szablony.Save(new { szablony.o.id_cena2 }, "Firma");
-            Towary(gm, Towar("W1", "5900001"));
+            Assert.Equal(new[] { "0 1", "0 2" }, Towary(gm, Towar("W1", "5900001"), Towar("", "5900003")).Select(e => e.err + " " + e.id));
 
             var op = (optima)gm;
+            Assert.Equal("W2", Zapytanie(new opTowary().SqlPobierzTowary(new orders.ParamTowary { id = 2 }, towary.JakieZapytanieTowary.tylkoTowary, op)).Single()["symbol"]);
             string sql = new opTowary().SqlPobierzTowary(new orders.ParamTowary { ean = "5900001" }, towary.JakieZapytanieTowary.tylkoTowary, op);
             var t = Assert.Single(Zapytanie(sql));
             Assert.Equal("Woda W1", t["nazwa"]);
@@ -180,7 +183,7 @@ namespace Tests
             Assert.Equal(3, gm.WyslijStany<List<orders.Stany>>(new orders.ParamStany()).Count);
             Assert.Equal(new[] { "10 NAPOJE" }, gm.WyslijGrupy<List<orders.Grupy>>().Select(g => g.id + " " + g.nazwa));
             Assert.Equal(new[] { "szt" }, gm.WyslijJM<List<orders.JM>>().Select(j => j.nazwa));
-            Assert.Null(gm.WyslijVAT<List<orders.VAT>>());
+            Assert.Equal(new[] { 1, 2, 3, 4, 7 }, gm.WyslijVAT<List<orders.VAT>>().Select(v => v.id));
 
             szablony.o.id_cena1 = 5;
             szablony.Save(new { szablony.o.id_cena1 }, "Firma");

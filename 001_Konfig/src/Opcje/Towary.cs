@@ -52,8 +52,15 @@ namespace Konfig.Opcje
             Wypelnij(id_pole4, pola, szablony.o.id_pole4);
         }
 
+        /// <summary>
+        /// The two options of the scheme are saved without a company; its prices and fields need one.
+        /// </summary>
         public override bool Zapisz()
         {
+            opcje.o.kod_dostawcy = kod_dostawcy.Checked;
+            opcje.o.domyslnaNazwa = domyslnaNazwa.Text;
+            opcje.Save(new { opcje.o.kod_dostawcy });
+            opcje.Save(new { opcje.o.domyslnaNazwa });
             string p = ZapiszPodmiot(podmiot);
             if (p == null) return false;
             szablony.o.id_cena1 = Wybrana(id_cena1);
@@ -70,10 +77,6 @@ namespace Konfig.Opcje
             szablony.Save(new { szablony.o.id_pole2 }, p);
             szablony.Save(new { szablony.o.id_pole3 }, p);
             szablony.Save(new { szablony.o.id_pole4 }, p);
-            opcje.o.kod_dostawcy = kod_dostawcy.Checked;
-            opcje.o.domyslnaNazwa = domyslnaNazwa.Text;
-            opcje.Save(new { opcje.o.kod_dostawcy });
-            opcje.Save(new { opcje.o.domyslnaNazwa });
             return true;
         }
     }
