@@ -1,6 +1,7 @@
 // Stand-in for ADODB, Microsoft's COM data library (not available outside Windows).
 // A small working replacement: Recordset.Open really runs the SQL through System.Data.SQLite
-// on the database file of a Connection, with two T-SQL forms taken as SQL Server takes them.
+// on the database file of a Connection, with the T-SQL forms of the project's SQL taken as SQL
+// Server takes them.
 // Integers come back as Int32 and reals as Decimal, as SQL Server's int and numeric columns do.
 using System;
 using System.Data;
@@ -38,22 +39,34 @@ namespace ADODB
 
     public class Field
     {
-        internal object wartosc;
-        public object Value { get { return wartosc; } }
-    }
-
-    public class Fields
-    {
+        internal DataColumn kolumna;
         internal DataRow wiersz;
-        public Field this[object nazwa]
+        public string Name { get { return kolumna.ColumnName; } }
+        public object Value
         {
             get
             {
                 if (wiersz == null) throw new InvalidOperationException("BOF lub EOF");
-                object v = nazwa is int ? wiersz[(int)nazwa] : wiersz[nazwa.ToString()];
+                object v = wiersz[kolumna];
                 if (v is long && (long)v >= int.MinValue && (long)v <= int.MaxValue) v = (int)(long)v;
                 if (v is double) v = Convert.ToDecimal(v);
-                return new Field { wartosc = v };
+                return v;
+            }
+        }
+    }
+
+    public class Fields
+    {
+        internal DataTable tabela;
+        internal DataRow wiersz;
+        public int Count { get { return tabela == null ? 0 : tabela.Columns.Count; } }
+        public Field this[object nazwa]
+        {
+            get
+            {
+                DataColumn k = tabela == null ? null : nazwa is int ? tabela.Columns[(int)nazwa] : tabela.Columns[nazwa.ToString()];
+                if (k == null) throw new IndexOutOfRangeException("Brak pola: " + nazwa);
+                return new Field { kolumna = k, wiersz = wiersz };
             }
         }
     }
@@ -80,19 +93,24 @@ namespace ADODB
         }
 
         /// <summary>
-        /// Two T-SQL forms that SQLite does not read, taken as SQL Server takes them:
-        /// SELECT TOP(n) as a row limit, and a number written against AS ("23.0AS").
+        /// The T-SQL forms that SQLite does not read, taken as SQL Server takes them:
+        /// SELECT TOP(n) as a row limit, a number written against AS ("23.0AS"),
+        /// CONVERT(varchar(n), date, 120) as the first n characters of yyyy-mm-dd hh:mi:ss (the form
+        /// the dates are stored in) and RIGHT(text, n) as the last n characters.
         /// </summary>
         static string SqlServera(string sql)
         {
             var top = Regex.Match(sql, @"^\s*SELECT\s+TOP\s*\(\s*(\d+)\s*\)", RegexOptions.IgnoreCase);
             if (top.Success) sql = "SELECT" + sql.Substring(top.Length) + " LIMIT " + top.Groups[1].Value;
+            sql = Regex.Replace(sql, @"\bCONVERT\s*\(\s*varchar\s*\(\s*(\d+)\s*\)\s*,\s*([\w.]+)\s*,\s*120\s*\)", "substr($2, 1, $1)", RegexOptions.IgnoreCase);
+            sql = Regex.Replace(sql, @"\bRIGHT\s*\(\s*([\w.]+)\s*,\s*(\d+)\s*\)", "substr($1, -$2)", RegexOptions.IgnoreCase);
             return Regex.Replace(sql, @"\b(\d+(\.\d+)?)AS\b", "$1 AS", RegexOptions.IgnoreCase);
         }
 
         void Ustaw(int p)
         {
             pozycja = p;
+            Fields.tabela = dane;
             Fields.wiersz = pozycja < dane.Rows.Count ? dane.Rows[pozycja] : null;
         }
 
@@ -113,6 +131,7 @@ namespace ADODB
         public void Close()
         {
             dane = null;
+            Fields.tabela = null;
             Fields.wiersz = null;
         }
     }

@@ -8,13 +8,12 @@ namespace Tests
 {
     /// <summary>
     /// The optima commands on the CDN stand-in, called as threadServer's dispatch calls them, behind
-    /// the licence check (the dispatch itself asks optima.GetNIP, which needs OleDb).
+    /// the licence check.
     /// </summary>
     public class OptimaTests
     {
-        static threadServer Optima()
+        static void Firma()
         {
-            Pomoc.NowaBaza();
             SerwerGT.Program.jakiGM = SerwerGT.Program.JakiGM.Optima;
             optimaStatic.Logout();
             using (var c = Pomoc.Podmiot("Firma", "optima.sql"))
@@ -26,26 +25,36 @@ namespace Tests
                 Pomoc.Sql(c, "INSERT INTO TwrGrupy (TwG_GIDTyp, TwG_GIDNumer, TwG_GrONumer, TwG_Kod) VALUES (-16, 10, 0, 'NAPOJE'), (-16, 11, -1, 'GLOWNA')");
                 Pomoc.Sql(c, "INSERT INTO Grupy (Gru_Typ, Gru_Nazwa) VALUES (32, 'szt'), (33, 'inna')");
             }
+        }
+
+        static threadServer Optima()
+        {
+            Pomoc.NowaBaza();
+            Firma();
             var ts = new threadServer();
             Assert.Equal(0, ts.gm.Login(Pomoc.Login("LogujTylko")).err);
             return ts;
         }
 
+        [Fact]
+        public void Logowanie_terminala_optimy_zapisuje_NIP_podmiotu_i_pierwsza_cene_szablonu()
+        {
+            var rs = Pomoc.Serwer();
+            try
+            {
+                Firma();
+                var t = Pomoc.Terminal();
+                t.Send(Pomoc.Login("LogujTylko"));
+                Assert.Equal(15, t.Receive<threadServer.Err>().err);
+                Assert.Equal("5261040827", new SerwerGT.sql.Terminale().Fill().Rows.Cast<System.Data.DataRow>().Single()["nip"]);
+                Assert.Equal("5", DB.db.GetValueSQL("SELECT wartosc FROM szablony WHERE nazwa = 'id_cena1' AND podmiot = 'Firma'"));
+            }
+            finally { rs.listener.Stop(); }
+        }
+
         static List<threadServer.Err> Towary(GM gm, params orders.Towar[] t)
         {
             return gm.ZalozTowary<List<threadServer.Err>>(t.ToList());
-        }
-
-        static List<Dictionary<string, object>> Zapytanie(string sql)
-        {
-            var rs = new ADODB.Recordset();
-            rs.Open(sql, optimaStatic.Sesja.Connection, ADODB.CursorTypeEnum.adOpenStatic, ADODB.LockTypeEnum.adLockReadOnly, 1);
-            var wynik = new List<Dictionary<string, object>>();
-            for (; !rs.EOF; rs.MoveNext())
-                wynik.Add(new[] { "id", "ean", "nazwa", "symbol", "jm", "id_vat", "ean_dod", "nazwa_jm", "przelicznik", "cena1", "cena2", "cena5" }
-                    .Where(k => { try { return rs.Fields[k] != null; } catch { return false; } }).ToDictionary(k => k, k => rs.Fields[k].Value));
-            rs.Close();
-            return wynik;
         }
 
         [Fact]
@@ -77,28 +86,34 @@ namespace Tests
         }
 
         [Fact]
-        public void Towar_zalozony_z_kodami_jednostkami_i_cenami_znajduje_sie_zapytaniem_optimy()
+        public void Towary_zalozone_wracaja_z_rozkazow_z_cenami_kodami_jednostkami_i_polem()
         {
             var gm = Optima().gm;
-            szablony.o.zainicjowany = false;
             szablony.SetDefault(SerwerGT.Program.JakiGM.Optima, "Firma");
             szablony.o.id_cena2 = 2;
             szablony.Save(new { szablony.o.id_cena2 }, "Firma");
-            Assert.Equal(new[] { "0 1", "0 2" }, Towary(gm, Towar("W1", "5900001"), Towar("", "5900003")).Select(e => e.err + " " + e.id));
+            szablony.o.id_pole1 = (int)opOrders.PolaDodatkowe.Ostatnie_20_znakow_nazwy;
+            szablony.Save(new { szablony.o.id_pole1 }, "Firma");
+            var dlugi = Towar("", "5900003");
+            dlugi.nazwa = "Woda mineralna niegazowana 1,5 l";
+            Assert.Equal(new[] { "0 1", "0 2" }, Towary(gm, Towar("W1", "5900001"), dlugi).Select(e => e.err + " " + e.id));
+            using (var c = new System.Data.SQLite.SQLiteConnection("Data Source=" + GM.PlikPodmiotu("Firma")))
+            {
+                c.Open();
+                Pomoc.Sql(c, "UPDATE Towary SET Twr_Ts_Mod = '2026-11-30 10:00:00' WHERE Twr_TwrId = 1");
+            }
 
-            var op = (optima)gm;
-            Assert.Equal("W2", Zapytanie(new opTowary().SqlPobierzTowary(new orders.ParamTowary { id = 2 }, towary.JakieZapytanieTowary.tylkoTowary, op)).Single()["symbol"]);
-            string sql = new opTowary().SqlPobierzTowary(new orders.ParamTowary { ean = "5900001" }, towary.JakieZapytanieTowary.tylkoTowary, op);
-            var t = Assert.Single(Zapytanie(sql));
-            Assert.Equal("Woda W1", t["nazwa"]);
-            Assert.Equal(2, t["id_vat"]);
-            int id = (int)t["id"];
+            Assert.Equal(new[] { "1 W1 Woda W1 2", "2 W2 na niegazowana 1,5 l 2" },
+                gm.WyslijTowary<List<orders.Towar>>(new orders.ParamTowary()).Select(t => t.id + " " + t.symbol + " " + t.pole1 + " " + t.id_vat));
+            Assert.Equal(new[] { 2 }, gm.WyslijTowary<List<orders.Towar>>(new orders.ParamTowary { data = "2026-12-01" }).Select(t => t.id));
+            Assert.Equal(new[] { 1 }, gm.WyslijTowary<List<orders.Towar>>(new orders.ParamTowary { ean = "59000019" }).Select(t => t.id));
 
-            var ceny = Zapytanie(new opTowary().SqlPobierzTowary(new orders.ParamTowary { id = id }, towary.JakieZapytanieTowary.tylkoCeny, op)).Single();
-            Assert.Equal(1.5m, ceny["cena5"]);
-            Assert.Equal(2.25m, ceny["cena2"]);
-            Assert.Equal("59000019", Zapytanie(new opTowary().SqlPobierzTowary(new orders.ParamTowary { id = id }, towary.JakieZapytanieTowary.tylkoWielokody, op)).Single()["ean_dod"]);
-            Assert.Equal(6m, Zapytanie(new opTowary().SqlPobierzTowary(new orders.ParamTowary { id = id }, towary.JakieZapytanieTowary.tylkoJMDodatkowe, op)).Single()["przelicznik"]);
+            var calosc = gm.WyslijTowaryCalosc<List<orders.Towar>>(new orders.ParamTowary { id = 1 }).Single();
+            Assert.Equal(new object[] { 1.5, 2.25, "59000019", "zgrz 6" },
+                new object[] { calosc.ceny.cena1, calosc.ceny.cena2, calosc.kody_dodatkowe.Single().ean_dod, calosc.jm_dodatkowe.Single().nazwa + " " + calosc.jm_dodatkowe.Single().przelicznik });
+            Assert.Equal(new[] { "1 1,5 2,25", "2 1,5 2,25" }, gm.WyslijCeny<List<orders.Cena>>(new orders.ParamTowary()).Select(c => c.id_towaru + " " + c.cena1 + " " + c.cena2));
+            Assert.Equal(new[] { "1 59000019" }, gm.WyslijWielokody<List<orders.Wielokod>>(new orders.ParamTowary { id = 1 }).Select(k => k.id_towaru + " " + k.ean_dod));
+            Assert.Equal(new[] { "1 zgrz 6" }, gm.WyslijJMDodatkowe<List<orders.JMDodatkowa>>(new orders.ParamTowary { id = 1 }).Select(j => j.id_towaru + " " + j.nazwa + " " + j.przelicznik));
         }
 
         [Fact]
@@ -137,7 +152,9 @@ namespace Tests
                 id_typ = 306, data = "2026-12-01", id_magazynu = 1, id_kontrahenta = 999, uwagi = "z terminala",
                 pozycje = new List<orders.Pozycja> { new orders.Pozycja { id_towaru = 1, ilosc = 2, cena = 3.5 } }
             };
-            Assert.Equal(0, gm.ZalozDokumenty<List<threadServer.Err>>(new List<orders.Dokument> { dok })[0].err);
+            var listopad = new orders.Dokument { id_typ = 306, data = "2026-11-30", id_magazynu = 1, pozycje = new List<orders.Pozycja> { new orders.Pozycja { id_towaru = 2, ilosc = 1, cena = 1 } } };
+            Assert.Equal(new[] { 0, 0 }, gm.ZalozDokumenty<List<threadServer.Err>>(new List<orders.Dokument> { dok, listopad }).Select(e => e.err));
+            Assert.Equal(new[] { "1 2026-12-01 306/1" }, gm.WyslijListeDokumenty<List<orders.Dokument>>(new orders.ParamDokumenty { data_od = "2026-12-01", data_do = "2026-12-31" }).Select(x => x.id + " " + x.data + " " + x.nr));
 
             var d = gm.WyslijDokumenty<List<orders.Dokument>>(new List<orders.Dokument> { new orders.Dokument { id = 1 } }).Single();
             Assert.Equal(new object[] { "2026-12-01", 306, 1, 1, "z terminala", "306/1" }, new object[] { d.data, d.id_typ, d.id_magazynu, d.id_kontrahenta, d.uwagi, d.nr });

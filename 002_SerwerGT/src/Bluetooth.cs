@@ -366,6 +366,7 @@ namespace SerwerGT
                     {
                         //*** zaladowanie map
                         szablony.Load(lp.podmiot);
+                        szablony.SetDefault(Program.jakiGM, lp.podmiot);
 
                         err = ts.gm.Login(lp);
                         if (err.err != 0)
