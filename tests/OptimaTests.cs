@@ -49,7 +49,7 @@ namespace Tests
                 Assert.Equal("5261040827", new SerwerGT.sql.Terminale().Fill().Rows.Cast<System.Data.DataRow>().Single()["nip"]);
                 Assert.Equal("5", DB.db.GetValueSQL("SELECT wartosc FROM szablony WHERE nazwa = 'id_cena1' AND podmiot = 'Firma'"));
             }
-            finally { rs.listener.Stop(); }
+            finally { Pomoc.Zatrzymaj(rs); }
         }
 
         static List<threadServer.Err> Towary(GM gm, params orders.Towar[] t)

@@ -60,6 +60,15 @@ namespace Tests
             return rs;
         }
 
+        /// <summary>
+        /// Stops a server of a test: its listener, and its timer, which would tick in a later test's message loop.
+        /// </summary>
+        public static void Zatrzymaj(rootServer rs)
+        {
+            rs.listener.Stop();
+            ((System.Windows.Forms.Timer)typeof(rootServer).GetField("tm", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(rs)).Enabled = false;
+        }
+
         public static socket Terminal()
         {
             var c = new TcpClient();

@@ -66,7 +66,7 @@ namespace Tests
                 t.Send(nizsza);
                 Assert.Equal(19, t.Receive<threadServer.Err>().err);
             }
-            finally { rs.listener.Stop(); }
+            finally { Pomoc.Zatrzymaj(rs); }
         }
 
         [Fact]
@@ -91,7 +91,7 @@ namespace Tests
                 Assert.Equal("Nowy terminal: T1", info["t1"]);
                 Assert.Equal("Aby testować nowy terminal aktywuj go w opcji Terminale", info["info2"]);
             }
-            finally { rs.listener.Stop(); }
+            finally { Pomoc.Zatrzymaj(rs); }
         }
 
         [Fact]
@@ -105,7 +105,7 @@ namespace Tests
                 Assert.Equal(1, t.Receive<threadServer.Err>().err);
                 Assert.Equal(0, new sql.Terminale().Fill().Rows.Count);
             }
-            finally { rs.listener.Stop(); }
+            finally { Pomoc.Zatrzymaj(rs); }
         }
 
         [Fact]
@@ -199,7 +199,7 @@ namespace Tests
             finally
             {
                 File.Delete(plik);
-                rs.listener.Stop();
+                Pomoc.Zatrzymaj(rs);
             }
         }
 
