@@ -2,7 +2,6 @@
 // Mono does not implement; the recordset is the ADODB stand-in's (stubs/ADODB.cs). Compiled into
 // SerwerGT itself (002_SerwerGT/SerwerGT.csproj): in stubs.dll it would be ambiguous with
 // System.Data's class of the same name, while in the project's own compilation it is taken first.
-using System.Data;
 
 namespace System.Data.OleDb
 {
