@@ -48,6 +48,14 @@ namespace Tests
                 Assert.Equal(15, t.Receive<threadServer.Err>().err);
                 Assert.Equal("5261040827", new SerwerGT.sql.Terminale().Fill().Rows.Cast<System.Data.DataRow>().Single()["nip"]);
                 Assert.Equal("5", DB.db.GetValueSQL("SELECT wartosc FROM szablony WHERE nazwa = 'id_cena1' AND podmiot = 'Firma'"));
+
+                // A second company in the same server gets its own defaults.
+                using (var c = Pomoc.Podmiot("Druga", "optima.sql"))
+                    Pomoc.Sql(c, "INSERT INTO Pieczatki (PC_Aktualna, PC_NipE) VALUES (1, '775-100-14-52')");
+                t = Pomoc.Terminal();
+                t.Send(Pomoc.Login("LogujTylko", podmiot: "Druga"));
+                Assert.Equal(15, t.Receive<threadServer.Err>().err);
+                Assert.Equal("5", DB.db.GetValueSQL("SELECT wartosc FROM szablony WHERE nazwa = 'id_cena1' AND podmiot = 'Druga'"));
             }
             finally { Pomoc.Zatrzymaj(rs); }
         }
@@ -161,10 +169,25 @@ namespace Tests
             var p = d.pozycje.Single();
             Assert.Equal(new object[] { 1, 2.0, 3.5, 2, "szt", "Woda W1" }, new object[] { p.id_towaru, p.ilosc_su, p.cena, p.id_vat, p.jm, p.nazwa });
 
+            // A line with a good that is not there ends the document with the lines before it.
+            var zly = new orders.Dokument { id_typ = 306, data = "2026-12-02", id_magazynu = 1, pozycje = new List<orders.Pozycja> { new orders.Pozycja { id_towaru = 1, ilosc = 1, cena = 1 }, new orders.Pozycja { id_towaru = 42, ilosc = 1, cena = 1 } } };
+            Assert.Equal(7, gm.ZalozDokumenty<List<threadServer.Err>>(new List<orders.Dokument> { zly })[0].err);
+            Assert.Equal(new[] { "1 1" }, gm.WyslijDokumenty<List<orders.Dokument>>(new List<orders.Dokument> { new orders.Dokument { id = 3 } }).Single().pozycje.Select(x => x.id_towaru + " " + x.ilosc_su));
+
             d.pozycje = new List<orders.Pozycja> { new orders.Pozycja { id_towaru = 2, ilosc = 5, cena = 1 } };
             Assert.Equal(0, gm.ZalozDokumenty<List<threadServer.Err>>(new List<orders.Dokument> { d })[0].err);
             d = gm.WyslijDokumenty<List<orders.Dokument>>(new List<orders.Dokument> { new orders.Dokument { id = 1 } }).Single();
             Assert.Equal(new[] { "2 5" }, d.pozycje.Select(x => x.id_towaru + " " + x.ilosc_su));
+
+            d.pozycje[0].ilosc = 5;
+            d.pozycje.Add(new orders.Pozycja { id = -1, id_towaru = 1, ilosc = 4, cena = 1 });
+            Assert.Equal(0, gm.ZalozDokumenty<List<threadServer.Err>>(new List<orders.Dokument> { d })[0].err);
+            d = gm.WyslijDokumenty<List<orders.Dokument>>(new List<orders.Dokument> { new orders.Dokument { id = 1 } }).Single();
+            Assert.Equal(new[] { "2 5", "1 4" }, d.pozycje.Select(x => x.id_towaru + " " + x.ilosc_su));
+            d.pozycje.Add(new orders.Pozycja { id = -1, id_towaru = 42, ilosc = 1, cena = 1 });
+            Assert.Equal(6, gm.ZalozDokumenty<List<threadServer.Err>>(new List<orders.Dokument> { d })[0].err);
+            gm.ZalozDokumenty<List<threadServer.Err>>(new List<orders.Dokument> { listopad });
+            Assert.Equal(2, gm.WyslijDokumenty<List<orders.Dokument>>(new List<orders.Dokument> { new orders.Dokument { id = 1 } }).Single().pozycje.Count);
 
             Assert.ThrowsAny<Exception>(() => gm.WyslijDokumenty<List<orders.Dokument>>(new List<orders.Dokument> { new orders.Dokument { id = 77 } }));
         }
@@ -178,7 +201,7 @@ namespace Tests
             var err = gm.ZalozDokumenty<List<threadServer.Err>>(new List<orders.Dokument> { dok })[0];
             Assert.Equal(7, err.err);
             var rs = new ADODB.Recordset();
-            rs.Open("SELECT PAN_TrNId, PAN_Opis, PAE_Lp, PAE_TwrKod, PAE_TwrEAN, PAE_Ilosc FROM CDN.PodArkuszInwNag JOIN CDN.PodArkuszInwElem ON PAE_PANId = PAN_PANId WHERE PAE_Lp IS NOT NULL", optimaStatic.Sesja.Connection, ADODB.CursorTypeEnum.adOpenStatic, ADODB.LockTypeEnum.adLockReadOnly, 1);
+            rs.Open("SELECT PAN_TrNId, PAN_Opis, PAE_Lp, PAE_TwrKod, PAE_TwrEAN, PAE_Ilosc FROM CDN.PodArkuszInwNag JOIN CDN.PodArkuszInwElem ON PAE_PANId = PAN_PANId", optimaStatic.Sesja.Connection, ADODB.CursorTypeEnum.adOpenStatic, ADODB.LockTypeEnum.adLockReadOnly, 1);
             Assert.Equal(new object[] { 4, "spis", 1, "W1", "5900001", 7m }, Enumerable.Range(0, 6).Select(i => rs.Fields[i].Value));
             rs.MoveNext();
             Assert.True(rs.EOF);

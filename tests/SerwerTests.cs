@@ -18,6 +18,7 @@ namespace Tests
             string dir = Pomoc.NowaBaza();
             opcje.o.port = Pomoc.WolnyPort();
             opcje.Save(new { opcje.o.port });
+            DB.db.SQLCmd("DROP TABLE flagi_pola_wlasne");
             DB.db.CloseConnectionDB();
             var p = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(Pomoc.Bin, "SerwerGT.exe") + "\" /d") { WorkingDirectory = dir, UseShellExecute = false });
             try
@@ -42,6 +43,7 @@ namespace Tests
             new DB().OpenDB();
             Assert.Equal("2", DB.db.GetValueSQL("SELECT wartosc FROM konfig WHERE nazwa = 'verDB'"));
             Assert.NotNull(DB.db.GetDTFromDB("SELECT * FROM zuzycie_zamowienia"));
+            Assert.NotNull(DB.db.GetDTFromDB("SELECT * FROM flagi_pola_wlasne"));
         }
 
         [Fact]
@@ -65,6 +67,19 @@ namespace Tests
                 t = Pomoc.Terminal();
                 t.Send(nizsza);
                 Assert.Equal(19, t.Receive<threadServer.Err>().err);
+
+                // A message cut short by the terminal closing the connection ends the read.
+                var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+                l.Start();
+                var klient = new System.Net.Sockets.TcpClient();
+                klient.Connect(System.Net.IPAddress.Loopback, ((System.Net.IPEndPoint)l.LocalEndpoint).Port);
+                var serwer = new socket(l.AcceptSocket());
+                l.Stop();
+                klient.Client.Send(new byte[] { 100, 0, 0, 0, 1, 2, 3 });
+                klient.Close();
+                var odczyt = System.Threading.Tasks.Task.Run(() => serwer.Receive<orders.Login>());
+                Assert.True(odczyt.Wait(10000));
+                Assert.Null(odczyt.Result);
             }
             finally { Pomoc.Zatrzymaj(rs); }
         }
@@ -224,8 +239,9 @@ namespace Tests
             Pomoc.NowaBaza();
             var ts = Pomoc.Subiekt();
             bool wynik;
-            Pomoc.Rozkaz<orders.Login>(ts, "WyslijPodmioty", null, out wynik);
-            Assert.False(wynik);
+            var p = Pomoc.Rozkaz<orders.Login>(ts, "WyslijPodmioty", null, out wynik);
+            Assert.True(wynik);
+            Assert.Equal(2, p.Receive<threadServer.Err>().err);
 
             var t = Pomoc.Rozkaz(ts, "WyslijUzytkownikow", new orders.ParamUzytkownik { podmiot = "Firma" });
             Assert.Equal(0, t.Receive<threadServer.Err>().err);
@@ -242,9 +258,10 @@ namespace Tests
             DB.db.SQLCmd("UPDATE terminale SET czas = datetime('now', 'LocalTime', '-1 minute') WHERE nazwa = 'T1'");
             new sql.Startery { ilosc_dni = 20 }.InsertOrUpdate("5261040827");
             var rs = new rootServer();
-            typeof(rootServer).GetField("ileRazy4", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(rs, 1);
             var tm = (System.Windows.Forms.Timer)typeof(rootServer).GetField("tm", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(rs);
+            // The update check fails here (no konfig.exe beside the tests); the timer runs on.
             typeof(rootServer).GetMethod("Tm_Tick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(rs, new object[] { null, EventArgs.Empty });
+            Assert.True(tm.Enabled);
             tm.Enabled = false;
             Assert.Equal(new[] { "T1 0", "T2 1" }, new sql.Terminale().Fill().Rows.Cast<DataRow>().Select(r => r["nazwa"] + " " + r["zalogowany"]));
             var s = new sql.Startery();

@@ -342,7 +342,7 @@ namespace Konfig
         {
             // The timer is stopped for the whole tick so that the sleep, the database reads and
             // the service lookup below cannot start another tick. It is switched back on at the
-            // end.
+            // end, after a failing tick too.
             timer1.Enabled = false;
             if (stopProgram)
             {
@@ -355,40 +355,45 @@ namespace Konfig
                 return;
             }
 
-            XMAG();
-
-            opcje.Load();
-
-            SetIcon(opcje.allert);
-
-            if (opcje.allert)
+            try
             {
-                SerwerGT.sql.Info inf = new SerwerGT.sql.Info();
-                DataRow r = inf.GetLastInfo();
-                if (r != null)
+                XMAG();
+
+                opcje.Load();
+
+                SetIcon(opcje.allert);
+
+                if (opcje.allert)
                 {
-                    try
+                    SerwerGT.sql.Info inf = new SerwerGT.sql.Info();
+                    DataRow r = inf.GetLastInfo();
+                    if (r != null)
                     {
-                        // The balloon shows t1 of the last info row for 5 s, then that row's pid
-                        // is passed to Update. A failure reading the row skips both.
-                        notifyIcon1.BalloonTipText = r["t1"].ToString();
-                        notifyIcon1.ShowBalloonTip(5000);
-                        inf.Update(Convert.ToInt32(r["pid"]));
+                        try
+                        {
+                            // The balloon shows t1 of the last info row for 5 s, then that row's pid
+                            // is passed to Update. A failure reading the row skips both.
+                            notifyIcon1.BalloonTipText = r["t1"].ToString();
+                            notifyIcon1.ShowBalloonTip(5000);
+                            inf.Update(Convert.ToInt32(r["pid"]));
+                        }
+                        catch
+                        { }
                     }
-                    catch
-                    { }
                 }
-            }
 
-            // Runs every 200 ticks. With the 3000 ms interval that is about every 10 minutes, plus
-            // the time each tick spends working, since the timer is stopped while a tick runs.
-            if(ileRazy1==200)
-            {
-                ileRazy1 = 0;
-                LicencjaStartowa();
+                // Runs every 200 ticks. With the 3000 ms interval that is about every 10 minutes, plus
+                // the time each tick spends working, since the timer is stopped while a tick runs.
+                if(ileRazy1==200)
+                {
+                    ileRazy1 = 0;
+                    LicencjaStartowa();
+                }
+                ileRazy1++;
+                IP();
             }
-            ileRazy1++;
-            IP();
+            catch
+            { }
             timer1.Enabled = true;
         }
 
@@ -955,9 +960,9 @@ namespace Konfig
         {
             base.OnKeyPress(e);
             // Typing over a selection first removes the selected text, so the checks see the text
-            // without it.
+            // without it. A letter in a digits-only box, which the checks refuse, leaves it.
             if (SelectionLength > 0)
-                if ((char.IsLetterOrDigit(e.KeyChar) || e.KeyChar == '.') || e.KeyChar == ',')
+                if ((char.IsDigit(e.KeyChar) || (char.IsLetter(e.KeyChar) && !myOnlyDigit) || e.KeyChar == '.') || e.KeyChar == ',')
                 {
                     int start = SelectionStart;
                     Text = Text.Remove(SelectionStart, SelectionLength);

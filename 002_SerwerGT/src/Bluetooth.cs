@@ -52,172 +52,176 @@ namespace SerwerGT
         private void Tm_Tick(object sender, EventArgs e)
         {
             tm.Enabled = false;
-
-            // usuniecie zalogowanych
-            DB.db.SQLCmd("UPDATE terminale SET zalogowany=0 WHERE (czas < datetime('now', 'LocalTime', '-30 second'))");
-            RemoveThreads();
-
-            // -------------------------------
-            if (ileRazy1 >= 4334 || ileRazy1 == 0) // 4334 < jeden dzień
+            // The timer is switched back on after a failing tick too, or the periodic tasks stop for good.
+            try
             {
-                ileRazy1 = 0;
+                // usuniecie zalogowanych
+                DB.db.SQLCmd("UPDATE terminale SET zalogowany=0 WHERE (czas < datetime('now', 'LocalTime', '-30 second'))");
+                RemoveThreads();
 
-                http h = new http();
-                h.Get<http.Info>("GetInfo", true);
-                GetInfo(h);
-
-                var tr = new sql.Terminale().Fill();
-                if (tr != null)
+                // -------------------------------
+                if (ileRazy1 >= 4334 || ileRazy1 == 0) // 4334 < jeden dzień
                 {
-                    var q1 = from DataRow p in tr.Rows
-                             group p by p["nip"].ToString()
-                                 into q
-                                 select q.Key.ToString();
+                    ileRazy1 = 0;
 
-                    foreach (var nn in q1)
+                    http h = new http();
+                    h.Get<http.Info>("GetInfo", true);
+                    GetInfo(h);
+
+                    var tr = new sql.Terminale().Fill();
+                    if (tr != null)
                     {
-                        if (string.IsNullOrEmpty(nn)) continue;
+                        var q1 = from DataRow p in tr.Rows
+                                 group p by p["nip"].ToString()
+                                     into q
+                                     select q.Key.ToString();
 
-                        h = new http();
+                        foreach (var nn in q1)
+                        {
+                            if (string.IsNullOrEmpty(nn)) continue;
 
-                        h.Get<http.Info>("GetInfo/" + nn, true);
-                        GetInfo(h);
+                            h = new http();
+
+                            h.Get<http.Info>("GetInfo/" + nn, true);
+                            GetInfo(h);
+                        }
                     }
                 }
-            }
-            ileRazy1++;
+                ileRazy1++;
 
-            // -------------------------------
-            if (ileRazy2 >= 4329 || ileRazy2 == 0) // 4329 < jeden dzień
-            {
-                ileRazy2 = 0;
-
-                var tr = new sql.Terminale().Fill();
-                if (tr != null)
+                // -------------------------------
+                if (ileRazy2 >= 4329 || ileRazy2 == 0) // 4329 < jeden dzień
                 {
-                    var q1 = from DataRow p in tr.Rows
-                            group p by p["nip"].ToString()
-                         into q
-                            select q.Key.ToString();
+                    ileRazy2 = 0;
 
-                    var s = new sql.Startery();
-
-                    foreach (var nn in q1)
+                    var tr = new sql.Terminale().Fill();
+                    if (tr != null)
                     {
-                        if (string.IsNullOrEmpty(nn)) continue;
+                        var q1 = from DataRow p in tr.Rows
+                                group p by p["nip"].ToString()
+                             into q
+                                select q.Key.ToString();
 
-                        if (s.Fill(nn))
+                        var s = new sql.Startery();
+
+                        foreach (var nn in q1)
                         {
-                            int ile_dni = 0; // zero dni = licencja zablokowana <= 30 dni
+                            if (string.IsNullOrEmpty(nn)) continue;
 
-                            if (s.ostatnia_data == DateTime.MinValue || s.data_instalacji == DateTime.MinValue)
-                            { // czyszczenie licencji testowej 30 dni
-
-                                s.ilosc_dni = 0;
-                                s.InsertOrUpdate(nn);
-                                Program.WriteLogGT("", "reset num of days");
-
-                            }
-                            else
+                            if (s.Fill(nn))
                             {
-                                http h = new http();
+                                int ile_dni = 0; // zero dni = licencja zablokowana <= 30 dni
 
-                                http.GetResult ret1 = h.Get<http.GetDate>("GetDate", true);
-                                if (ret1 == http.GetResult.Ok)
-                                {
-                                    var ret2 = h.getDate.response.@return;
-                                    int ins_days = (int)(ret2 - s.data_instalacji).TotalDays;   // licencja bezterminowa na 30 dni do instalacji 
-                                    ile_dni = 30;
-                                    if (ins_days > 0)
-                                    {
-                                        ile_dni = 30 - ins_days;
-                                    }
-                                }
-                                else { continue; }
+                                if (s.ostatnia_data == DateTime.MinValue || s.data_instalacji == DateTime.MinValue)
+                                { // czyszczenie licencji testowej 30 dni
 
-                                if (ile_dni < s.ilosc_dni)
-                                {
-                                    if (ile_dni < 0) ile_dni = 0;
-                                    s.ilosc_dni = ile_dni;
-                                    s.ostatnia_data = h.getDate.response.@return;
+                                    s.ilosc_dni = 0;
                                     s.InsertOrUpdate(nn);
+                                    Program.WriteLogGT("", "reset num of days");
 
-                                    opcje.ZapiszAllert(true);
-                                    if (ile_dni == 0)
+                                }
+                                else
+                                {
+                                    http h = new http();
+
+                                    http.GetResult ret1 = h.Get<http.GetDate>("GetDate", true);
+                                    if (ret1 == http.GetResult.Ok)
                                     {
-                                        var i = new sql.Info();
-                                        i.t1 = "Okres testowania zakończony";
-                                        i.t3 = "x";
-                                        i.nip = nn;
-                                        i.info2 = "Okres testowania zakończony. Prosimy zamówić licencję.";
-                                        i.lp = -102;
-                                        i.id_web = -1;
-                                        i.Insert();
+                                        var ret2 = h.getDate.response.@return;
+                                        int ins_days = (int)(ret2 - s.data_instalacji).TotalDays;   // licencja bezterminowa na 30 dni do instalacji 
+                                        ile_dni = 30;
+                                        if (ins_days > 0)
+                                        {
+                                            ile_dni = 30 - ins_days;
+                                        }
+                                    }
+                                    else { continue; }
+
+                                    if (ile_dni < s.ilosc_dni)
+                                    {
+                                        if (ile_dni < 0) ile_dni = 0;
+                                        s.ilosc_dni = ile_dni;
+                                        s.ostatnia_data = h.getDate.response.@return;
+                                        s.InsertOrUpdate(nn);
+
+                                        opcje.ZapiszAllert(true);
+                                        if (ile_dni == 0)
+                                        {
+                                            var i = new sql.Info();
+                                            i.t1 = "Okres testowania zakończony";
+                                            i.t3 = "x";
+                                            i.nip = nn;
+                                            i.info2 = "Okres testowania zakończony. Prosimy zamówić licencję.";
+                                            i.lp = -102;
+                                            i.id_web = -1;
+                                            i.Insert();
+                                        }
                                     }
                                 }
                             }
-                        }
-                    } //** nn
+                        } //** nn
+                    }
                 }
-            }
-            ileRazy2++;
+                ileRazy2++;
 
-            // -------------------------------
-            if (ileRazy3 >= 4320 || ileRazy3 == 0)
-            {
-                ileRazy3 = 0;
-
-                var trm = new sql.Terminale();
-                var tr = trm.Fill();
-                if (tr != null)
+                // -------------------------------
+                if (ileRazy3 >= 4320 || ileRazy3 == 0)
                 {
-                    foreach (DataRow dr in tr.Rows)
+                    ileRazy3 = 0;
+
+                    var trm = new sql.Terminale();
+                    var tr = trm.Fill();
+                    if (tr != null)
                     {
-                        if (string.IsNullOrEmpty(dr["nip"].ToString())) continue;
-
-                        //** blocada na terminalu
-                        var h = new http();
-                        http.GetResult ret1 = h.Get<http.GetBlok>("GetBlok/" + dr["nip"] + "/" + dr["device_id"], true);
-                        if (ret1 == http.GetResult.Ok)
+                        foreach (DataRow dr in tr.Rows)
                         {
-                            trm.Fill(Convert.ToInt32(dr["pid"]));
-                            int old_b = trm.blokada;
-                            trm.blokada = h.getBlok.response.@return;
-                            trm.Update(string.Format("blokada = {0}", trm.blokada), string.Format("pid = {0}", Convert.ToInt32(dr["pid"])), false);
-                            // alert -> licencja
-                            if (trm.blokada > old_b)
-                            { // zablokowana
+                            if (string.IsNullOrEmpty(dr["nip"].ToString())) continue;
 
-                                var i = new sql.Info();
-                                i.t1 = "Licencja zablokowana";
-                                i.t3 = "x";
-                                i.info2 = string.Format("Licencja na terminal: {0} została zablokowana. Skontaktuj się z dostawcą oprogramowania", dr["device_id"]);
-                                i.lp = -102;
-                                i.Insert();
-                                opcje.ZapiszAllert(true);
-                            }
-                            if (trm.blokada < old_b)
-                            { // odblokowana
+                            //** blocada na terminalu
+                            var h = new http();
+                            http.GetResult ret1 = h.Get<http.GetBlok>("GetBlok/" + dr["nip"] + "/" + dr["device_id"], true);
+                            if (ret1 == http.GetResult.Ok)
+                            {
+                                trm.Fill(Convert.ToInt32(dr["pid"]));
+                                int old_b = trm.blokada;
+                                trm.blokada = h.getBlok.response.@return;
+                                trm.Update(string.Format("blokada = {0}", trm.blokada), string.Format("pid = {0}", Convert.ToInt32(dr["pid"])), false);
+                                // alert -> licencja
+                                if (trm.blokada > old_b)
+                                { // zablokowana
 
-                                var i = new sql.Info();
-                                i.t1 = "Licencja odblokowana";
-                                i.t3 = "x";
-                                i.lp = -102;
-                                i.info2 = string.Format("Licencja odblokowana na terminal: {0}", dr["device_id"]);
-                                i.Insert();
-                                opcje.ZapiszAllert(true);
-                            }
-                        } else { break; } // na dzien
-                    } // dr
+                                    var i = new sql.Info();
+                                    i.t1 = "Licencja zablokowana";
+                                    i.t3 = "x";
+                                    i.info2 = string.Format("Licencja na terminal: {0} została zablokowana. Skontaktuj się z dostawcą oprogramowania", dr["device_id"]);
+                                    i.lp = -102;
+                                    i.Insert();
+                                    opcje.ZapiszAllert(true);
+                                }
+                                if (trm.blokada < old_b)
+                                { // odblokowana
+
+                                    var i = new sql.Info();
+                                    i.t1 = "Licencja odblokowana";
+                                    i.t3 = "x";
+                                    i.lp = -102;
+                                    i.info2 = string.Format("Licencja odblokowana na terminal: {0}", dr["device_id"]);
+                                    i.Insert();
+                                    opcje.ZapiszAllert(true);
+                                }
+                            } else { break; } // na dzien
+                        } // dr
+                    }
                 }
-            }
-            ileRazy3++;
+                ileRazy3++;
 
-            if (ileRazy4 >= 2000 || ileRazy4 == 0){
-                Ftp();
-                ileRazy4 = 0;
+                if (ileRazy4 >= 2000 || ileRazy4 == 0){
+                    Ftp();
+                    ileRazy4 = 0;
+                }
+                ileRazy4++;
             }
-            ileRazy4++;
+            catch { }
 
             tm.Enabled = true;
         }
@@ -273,7 +277,10 @@ namespace SerwerGT
             var ts = new threadServer();
 
             if (!OneOrder(sc, ts, true))
+            {
                 try { DB.db.SQLCmd(string.Format("UPDATE terminale SET zalogowany = 0 WHERE device_id = '{0}'", ts.gm.login.device_id)); } catch { }
+                sc.Close();
+            }
             else
             {
                 for (; ; )
@@ -300,7 +307,7 @@ namespace SerwerGT
                 } // for
 
                 // zamknij wszystko
-                listThreads.RemoveAll(p => p.gm.login.device_id == ts.gm.login.device_id);
+                listThreads.Remove(ts);
                 ts.gm.Logout();
                 sc.Close();
                 DB.db.SQLCmd(string.Format("UPDATE terminale SET zalogowany = 0 WHERE device_id = '{0}'", ts.gm.login.device_id));
@@ -416,6 +423,7 @@ namespace SerwerGT
                 catch (System.Exception ex)
                 {
                     Program.WriteLogGT(lp.nazwa_terminala, "Błąd logowania", ex.Message);
+                    return false;
                 }
             }
 
@@ -454,11 +462,11 @@ namespace SerwerGT
                 return;
             }
 
-            var i = new sql.Info();
             var isUpdate = false;
 
             for (int b = 0; b < h.info.response.@return.Count; b++)
             {
+                var i = new sql.Info();
 
                 i.t1 = h.info.response.@return[b].nazwa;
 
@@ -659,6 +667,8 @@ namespace SerwerGT
 				try
 				{
                     int ii = so.Receive(bb, bi, ilosc-bi, 0);
+                    // 0 bytes: the terminal closed the connection before the whole message came.
+                    if (ii == 0) throw new SocketException((int)SocketError.ConnectionReset);
 					bi += ii;
 
                     if (bi == ilosc){

@@ -55,12 +55,14 @@ namespace SerwerGT
         {
             try
             {
-                SQLiteCommand cmd = Polecenie(Command, p);
-                int a = 0;
+                using (SQLiteCommand cmd = Polecenie(Command, p))
+                {
+                    int a = 0;
 
-                a = cmd.ExecuteNonQuery();
-                LastTimeErr = DateTime.Now;
-                return a;
+                    a = cmd.ExecuteNonQuery();
+                    LastTimeErr = DateTime.Now;
+                    return a;
+                }
             }
             catch(Exception e)
             {
@@ -71,7 +73,7 @@ namespace SerwerGT
 
         public object GetValueSQL(String Command, params object[] p)
         {
-            SQLiteCommand cmd = Polecenie(Command, p);
+            using (SQLiteCommand cmd = Polecenie(Command, p))
             try
             {
                 var _a = cmd.ExecuteScalar();
@@ -168,15 +170,15 @@ namespace SerwerGT
         }
 
         /// <summary>
-        /// Runs only the step for the current verDB, not the earlier steps. CREATE errors are
-        /// ignored and the version is still saved.
+        /// Runs each step above the stored version, up to verDB. CREATE errors are ignored and the
+        /// version is still saved.
         /// </summary>
         public void Convert()
         {
 
             if (opcje.o.verDB < verDB)
             {
-                if (verDB == 1)
+                if (opcje.o.verDB < 1)
                 {
                     string sql = "CREATE TABLE flagi_pola_wlasne ( ";
                     sql += "[nazwa] varchar(100), ";
@@ -187,7 +189,7 @@ namespace SerwerGT
 
                     SQLCmd(sql);
                 }
-                if (verDB == 2)
+                if (opcje.o.verDB < 2)
                 {
                     string sql = "CREATE TABLE zuzycie_zamowienia ( ";
                     sql += "[typ_dok] varchar(2), ";

@@ -54,7 +54,7 @@ namespace SerwerGT {
             ms.SetServerPath();
             DataTable dt = ms.GetListOfDB();
             if (dt == null)
-                return (T)new object();
+                return default(T);
 
             List<orders.Podmiot> lista = new List<orders.Podmiot>();
             foreach (DataRow r in dt.Rows) {
@@ -174,10 +174,14 @@ namespace SerwerGT {
                 }
             }
 
+            // Only the digits that follow the prefix are counted up; what comes after them stays.
+            int end = pos;
+            while (end < v.Length && char.IsDigit(v[end])) end++;
+
             try {
-                int i = System.Convert.ToInt32(v.Substring(pos));
+                int i = System.Convert.ToInt32(v.Substring(pos, end - pos));
                 i++;
-                return v.Substring(0, pos) + i; ;
+                return v.Substring(0, pos) + i + v.Substring(end);
             }
             catch {
                 return v.Substring(0, pos) + "1";

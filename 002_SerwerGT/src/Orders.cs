@@ -1245,6 +1245,7 @@ namespace SerwerGT
                         if (rs.thread.ThreadState == System.Threading.ThreadState.AbortRequested)
                         {
                             System.Net.Sockets.TcpClient tc = new System.Net.Sockets.TcpClient("127.0.0.1", opcje.o.port);
+                            tc.Close();
                         }
                     }
                 }
@@ -1262,9 +1263,12 @@ namespace SerwerGT
             #region Log
             // Closes the logs and the run file in this order, then deletes xmag_run, which marks
             // that the server has stopped.
-            sw.Close();
-            swGT.Close();
-            swTCP.Close();
+            if (sw != null)
+                sw.Close();
+            if (swGT != null)
+                swGT.Close();
+            if (swTCP != null)
+                swTCP.Close();
             if (s != null)
                 s.Close();
             System.IO.File.Delete("xmag_run");

@@ -114,11 +114,13 @@ namespace SerwerGT
             {
                 try
                 {
-                    XmlReader con = XmlReader.Create(opcje.o.pathXML);
-                    con.ReadToFollowing("sql_server");
-                    server = con.ReadElementString();
-                    con.ReadToFollowing("sql_login");
-                    user = con.ReadElementString().Split('\\')[0];
+                    using (XmlReader con = XmlReader.Create(opcje.o.pathXML))
+                    {
+                        con.ReadToFollowing("sql_server");
+                        server = con.ReadElementString();
+                        con.ReadToFollowing("sql_login");
+                        user = con.ReadElementString().Split('\\')[0];
+                    }
                 }
                 catch
                 {

@@ -137,9 +137,10 @@ namespace SerwerGT
 
                 foreach (Pozycja p in dokument.pozycje)
                 {
+                    ElementHaMag ep = null;
                     try
                     {
-                        ElementHaMag ep = (ElementHaMag)pozycje.AddNew(null);
+                        ep = (ElementHaMag)pozycje.AddNew(null);
                         // Ilosc is set to zero before TowarID and only then to the real quantity,
                         // so assigning the item never runs against a leftover quantity.
                         ep.Ilosc = 0;
@@ -156,8 +157,10 @@ namespace SerwerGT
                         Program.WriteLogGT(terminal, "Błąd zakładania pozycji dokumentu: " + dokument.nr, ex.Message);
                         err.err = 7;
                         err.errMsg = ex.Message;
-                        // The first failing line stops adding further lines, but the session is
-                        // still saved below with the lines added so far.
+                        // The failing line is taken off again (it was added last). It stops
+                        // adding further lines, but the session is still saved below with the
+                        // lines added so far.
+                        if (ep != null) pozycje.Delete(pozycje.Count - 1);
                         break;
                     }
                 }
@@ -191,6 +194,7 @@ namespace SerwerGT
                 ElementHaMag ep;
                 dok = (DokumentHaMag)dmc[String.Format("TrN_TrNID={0}", dokument.id)];
                 pozycje = dok.Elementy;
+                int stare = pozycje.Count;
 
                 foreach (Pozycja p in dokument.pozycje)
                 {
@@ -209,7 +213,8 @@ namespace SerwerGT
                     else
                     {
                         ep = (ElementHaMag)pozycje.AddNew(null);
-                        ep.TowarID = p.id_towaru;
+                        // A good that is not there takes the new line off again before the error.
+                        try { ep.TowarID = p.id_towaru; } catch { pozycje.Delete(pozycje.Count - 1); throw; }
                     }
 
                     try
@@ -230,13 +235,12 @@ namespace SerwerGT
                 }
 
                 // Lines are walked from the last index down so that deleting one does not shift
-                // the lines still to be visited.
-                int i = pozycje.Count - 1;
+                // the lines still to be visited. Only the lines stored before the loop above are
+                // walked: the lines it added come after them and are kept.
+                int i = stare - 1;
                 for (int j = i; j >= 0; j--)
                 {
                     ep = (ElementHaMag)pozycje[j];
-                    // Lines added in the loop above have ids that are not in the terminal's list,
-                    // so this check can also match them.
                     if (!dokument.pozycje.Where(p => p.id == ep.ID).Any())
                     {
                         pozycje.Delete(String.Format("TrE_TrEID={0}", ep.ID));
@@ -274,8 +278,8 @@ namespace SerwerGT
                 {
                     try
                     {
-                        PodArkuszInwElem ece = (PodArkuszInwElem)anp.PodArkElementy.AddNew(null);
                         CDNTwrb1.Towar t = (CDNTwrb1.Towar)tc["Twr_TwrId=" + p.id_towaru];
+                        PodArkuszInwElem ece = (PodArkuszInwElem)anp.PodArkElementy.AddNew(null);
                         ece.Towar = t;
                         ece.TwrId = p.id_towaru;
                         ece.TwrEAN = t.EAN;

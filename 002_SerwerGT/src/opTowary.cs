@@ -117,7 +117,7 @@ namespace SerwerGT
                     break;
 
                 case towary.JakieZapytanieTowary.tylkoCeny:
-                    select = "SELECT Twr_TwrId AS id";
+                    select = "SELECT Twr_TwrId AS id ";
                     if (szablony.o.id_cena1 > 0) select += string.Format(",C1.Twc_Wartosc AS cena{0} ", szablony.o.id_cena1);
                     if (szablony.o.id_cena2 > 0) select += string.Format(",C2.Twc_Wartosc AS cena{0} ", szablony.o.id_cena2);
                     if (szablony.o.id_cena3 > 0) select += string.Format(",C3.Twc_Wartosc AS cena{0} ", szablony.o.id_cena3);
@@ -595,7 +595,7 @@ namespace SerwerGT
 
                 return new GM().AlfanumericInc(PomNumer);
             }
-            catch { return "1"; }
+            catch { try { rRs.Close(); } catch { } return "1"; }
         }
     }
 }

@@ -247,7 +247,7 @@ namespace SerwerGT
                 ncp.ileTowarow = (int)rs.Fields["ile"].Value;
                 rs.Close();
             }
-            catch { }
+            catch { try { rs.Close(); } catch { } }
             
             return (T)Convert.ChangeType(ncp, typeof(T));
         }

@@ -245,6 +245,7 @@ namespace SerwerGT
             {
                 fpol.Delete(podmiot, sql.FlagiPolaWlasne.Typ.PoleWlasne);
 
+                rs = new ADODB.Recordset();
                 rs.Open(string.Format("SELECT DISTINCT(pwp_Nazwa) FROM pw_Pole"), gm.navireo.Polaczenie, ADODB.CursorTypeEnum.adOpenStatic, ADODB.LockTypeEnum.adLockReadOnly, 1);
 
                 while (rs.EOF == false)

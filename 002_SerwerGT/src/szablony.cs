@@ -36,11 +36,16 @@ namespace SerwerGT
             public static string pole2;
             public static string pole3;
             public static bool zainicjowany = false;
+
+            /// <summary>
+            /// The values above as the program starts, which Load gives to a field the entity has not stored.
+            /// </summary>
+            internal static readonly System.Collections.Generic.Dictionary<string, object> domyslne = typeof(o).GetFields().ToDictionary(f => f.Name, f => f.GetValue(null));
         }
 
 
         /// <summary>
-        /// Runs once per process and entity until zainicjowany is saved as true; for Optima it sets
+        /// Runs once per entity until zainicjowany is saved as true for it; for Optima it sets
         /// price 1 to 5.
         /// </summary>
         public static void SetDefault(Program.JakiGM jaki,string podmiot)
@@ -79,7 +84,7 @@ namespace SerwerGT
             {
                 try
                 {
-                    // A missing name makes First throw; the catch then keeps the current default.
+                    // A missing name makes First throw; the catch then sets the starting value.
                     object wynik = dt.Select("nazwa = '" + pole.Name + "'").First()["wartosc"];
 
                     // Matching is by the short type name; other field types are silently skipped.
@@ -91,7 +96,7 @@ namespace SerwerGT
                 }
                 catch
                 {
-                    pole.SetValue(null, pole.GetValue(null));
+                    pole.SetValue(null, o.domyslne[pole.Name]);
                 }
 
             }
