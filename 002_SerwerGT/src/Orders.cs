@@ -1241,7 +1241,7 @@ namespace SerwerGT
                     {
                         // The thread still shows AbortRequested, meaning the abort has not been
                         // carried out yet. A connection is opened to the configured port on the
-                        // loopback address.
+                        // loopback address, and closed again.
                         if (rs.thread.ThreadState == System.Threading.ThreadState.AbortRequested)
                         {
                             System.Net.Sockets.TcpClient tc = new System.Net.Sockets.TcpClient("127.0.0.1", opcje.o.port);
