@@ -323,7 +323,7 @@ namespace SerwerGT
 
             if (lp == null) { return false; }
 
-            if (lp.order == "ServerAlive") // test połącznenia
+            if (lp.order == orders.orServerAlive) // test połącznenia
             {
                 sc.SendAndClose(err);
                 return false;
@@ -341,7 +341,7 @@ namespace SerwerGT
             ts.gm.login = lp;
 
             //*** jeśli jest inna wersja protokołu klient -> serwer
-            if(lp.order != "WyslijInstalator"){
+            if(lp.order != orders.orWyslijInstalator){
                 if (lp.ver_protocol != orders.DajWersjeProtokolu())
                 {
                     if (lp.ver_protocol > orders.DajWersjeProtokolu())
@@ -364,7 +364,7 @@ namespace SerwerGT
             Program.WriteLogGT(ts.gm.login.nazwa_terminala, ts.gm.login.order, "");
 
 
-            if (lp.order != "WyslijPodmioty" && lp.order != "WyslijUzytkownikow" && lp.order != "WyslijInstalator") //*auto logowanie terminala (tylko do pobranie z serwera)
+            if (lp.order != orders.orWyslijPodmioty && lp.order != orders.orWyslijUzytkownikow && lp.order != orders.orWyslijInstalator) //*auto logowanie terminala (tylko do pobranie z serwera)
             {
                 try
                 {
@@ -427,7 +427,7 @@ namespace SerwerGT
                 }
             }
 
-            if (lp.order == "Wyloguj") //*** synchro
+            if (lp.order == orders.orWyloguj) //*** synchro
             {
                 new sql.Terminale().SetLoginStatus(0, lp.device_id, ts.gm.GetNIP());
                 Program.WriteLogGT(lp.nazwa_terminala, "Wylogowany");
@@ -441,10 +441,10 @@ namespace SerwerGT
                 return false;
             }
 
-            if (lp.order == "WyslijPodmioty" || lp.order == "WyslijUzytkownikow")
+            if (lp.order == orders.orWyslijPodmioty || lp.order == orders.orWyslijUzytkownikow)
                 return false;
 
-            if (lp.order == "WyslijInstalator" && loguj)
+            if (lp.order == orders.orWyslijInstalator && loguj)
                 return false;
 
 

@@ -37,140 +37,140 @@ namespace SerwerGT
             {
                 // These two commands never touch the terminals table. Every other command,
                 // including unknown ones, registers or updates the terminal before dispatch.
-                if (gm.login.order != "WyslijPodmioty" && gm.login.order != "WyslijUzytkownikow")
+                if (gm.login.order != orders.orWyslijPodmioty && gm.login.order != orders.orWyslijUzytkownikow)
                     AppendToTerminals(gm.login);
 
                 this.sc = sc;
                 Err err = null;
                 switch (gm.login.order)
                 {
-                    case "CzytajTowary":
+                    case orders.orCzytajTowary:
                         RozkazWeWy<List<orders.Towar>, List<Err>>(gm.ZalozTowary<List<Err>>);
                         break;
-                    case "CzytajKontrahentow":
+                    case orders.orCzytajKontrahentow:
                         RozkazWeWy<List<orders.Kontrahent>, List<threadServer.Err>>(gm.ZalozKontrahentow<List<threadServer.Err>>);
                         break;
-                    case "CzytajDokumenty":
+                    case orders.orCzytajDokumenty:
                         RozkazWeWy<List<orders.Dokument>, List<Err>>(gm.ZalozDokumenty<List<Err>>);
                         break;
-                    case "WyslijTowarZagniezdzony":
+                    case orders.orWyslijTowarZagniezdzony:
                         RozkazWeWy<orders.ParamTowary, List<orders.Towar>>(gm.WyslijTowaryCalosc<List<orders.Towar>>);
                         break;
-                    case "WyslijTowarZagniezdzony2":
+                    case orders.orWyslijTowarZagniezdzony2:
                         RozkazWeWy2<orders.ParamTowary, orders.Towar>(gm.WyslijTowaryCalosc<List<orders.Towar>>);
                         break;
-                    case "WyslijTowary":
+                    case orders.orWyslijTowary:
                         RozkazWeWy<orders.ParamTowary, List<orders.Towar>>(gm.WyslijTowary<List<orders.Towar>>);
                         break;
-                    case "WyslijTowary2":
+                    case orders.orWyslijTowary2:
                         RozkazWeWy2<orders.ParamTowary, orders.Towar>(gm.WyslijTowary<List<orders.Towar>>);
                         break;
-                    case "WyslijCeny":
+                    case orders.orWyslijCeny:
                         RozkazWeWy<orders.ParamTowary, List<orders.Cena>>(gm.WyslijCeny<List<orders.Cena>>);
                         break;
-                    case "WyslijCeny2":
+                    case orders.orWyslijCeny2:
                         RozkazWeWy2<orders.ParamTowary, orders.Cena>(gm.WyslijCeny<List<orders.Cena>>);
                         break;
-                    case "WyslijCechy":
+                    case orders.orWyslijCechy:
                         RozkazWeWy<orders.ParamTowary, List<orders.CechaTowar>>(gm.WyslijCechy<List<orders.CechaTowar>>);
                         break;
-                    case "WyslijCechy2":
+                    case orders.orWyslijCechy2:
                         RozkazWeWy2<orders.ParamTowary, orders.CechaTowar>(gm.WyslijCechy<List<orders.CechaTowar>>);
                         break;
-                    case "WyslijSlownikCech":
+                    case orders.orWyslijSlownikCech:
                         RozkazWy<List<orders.Cecha>>(gm.WyslijCechy<List<orders.Cecha>>);
                         break;
-                    case "WyslijWielokody":
+                    case orders.orWyslijWielokody:
                         RozkazWeWy<orders.ParamTowary, List<orders.Wielokod>>(gm.WyslijWielokody<List<orders.Wielokod>>);
                         break;
-                    case "WyslijWielokody2":
+                    case orders.orWyslijWielokody2:
                         RozkazWeWy2<orders.ParamTowary, orders.Wielokod>(gm.WyslijWielokody<List<orders.Wielokod>>);
                         break;
-                    case "WyslijJMDodatkowe":
+                    case orders.orWyslijJMDodatkowe:
                         RozkazWeWy<orders.ParamTowary, List<orders.JMDodatkowa>>(gm.WyslijJMDodatkowe<List<orders.JMDodatkowa>>);
                         break;
-                    case "WyslijJMDodatkowe2":
+                    case orders.orWyslijJMDodatkowe2:
                         RozkazWeWy2<orders.ParamTowary, orders.JMDodatkowa>(gm.WyslijJMDodatkowe<List<orders.JMDodatkowa>>);
                         break;
-                    case "WyslijVATSlownik":
+                    case orders.orWyslijVAT:
                         RozkazWy<List<orders.VAT>>(gm.WyslijVAT<List<orders.VAT>>);
                         break;
-                    case "WyslijGrupySlownik":
+                    case orders.orWyslijGrupy:
                         RozkazWy<List<orders.Grupy>>(gm.WyslijGrupy<List<orders.Grupy>>);
                         break;
-                    case "WyslijJMSlownik":
+                    case orders.orWyslijJM:
                         RozkazWy<List<orders.JM>>(gm.WyslijJM<List<orders.JM>>);
                         break;
-                    case "WyslijSN":
+                    case orders.orWyslijSN:
                         RozkazWeWy<orders.ParamSN, List<orders.SN>>(gm.WyslijSN<List<orders.SN>>);
                         break;
-                    case "WyslijSN2":
+                    case orders.orWyslijSN2:
                         RozkazWeWy2<orders.ParamSN, orders.SN>(gm.WyslijSN<List<orders.SN>>);
                         break;
-                    case "WyslijStany":
+                    case orders.orWyslijStany:
                         RozkazWeWy<orders.ParamStany, List<orders.Stany>>(gm.WyslijStany<List<orders.Stany>>);
                         break;
-                    case "WyslijStany2":
+                    case orders.orWyslijStany2:
                         RozkazWeWy2<orders.ParamStany, orders.Stany>(gm.WyslijStany<List<orders.Stany>>);
                         break;
-                    case "WyslijKontrahentow":
+                    case orders.orWyslijKontrahentow:
                         RozkazWeWy<orders.ParamKontrahenci, List<orders.Kontrahent>>(gm.WyslijKontrahentow<List<orders.Kontrahent>>);
                         break;
-                    case "WyslijKontrahentow2":
+                    case orders.orWyslijKontrahentow2:
                         RozkazWeWy2<orders.ParamKontrahenci, orders.Kontrahent>(gm.WyslijKontrahentow<List<orders.Kontrahent>>);
                         break;
-                    case "WyslijMagazyny":
+                    case orders.orWyslijMagazyny:
                         RozkazWy<List<orders.Magazyny>>(gm.WyslijMagazyny<List<orders.Magazyny>>);
                         break;
-                    case "WyslijDokumenty":
+                    case orders.orWyslijDokumenty:
                         RozkazWeWy<orders.ParamDokumenty, List<orders.Dokument>>(gm.WyslijListeDokumenty<List<orders.Dokument>>);
                         break;
-                    case "WyslijDokumentyZaznaczone":
+                    case orders.orWyslijDokumentyZaznaczone:
                         RozkazWeWy<List<orders.Dokument>, List<orders.Dokument>>(gm.WyslijDokumenty<List<orders.Dokument>>);
                         break;
-                    case "WyslijNazwyCenPol":
+                    case orders.orWyslijNazwyCenPol:
                         RozkazWy<orders.NazwyCenPol>(gm.WyslijNazwyCenPol<orders.NazwyCenPol>);
                         break;
-                    case "WyslijPodmioty":
+                    case orders.orWyslijPodmioty:
                         RozkazWy<List<orders.Podmiot>>(gm.WyslijPodmioty<List<orders.Podmiot>>);
                         break;
-                    case "WyslijUzytkownikow":
+                    case orders.orWyslijUzytkownikow:
                         RozkazWeWy<orders.ParamUzytkownik, List<orders.Uzytkownik>>(gm.WyslijUzytkownikow<List<orders.Uzytkownik>>);
                         break;
-                    case "WyslijSchematy":
+                    case orders.orWyslijSchematy:
                         RozkazWy<List<orders.Schemat>>(paramOpcje.DajSchematy<List<orders.Schemat>>);
                         break;
-                    case "WyslijOpcje":
+                    case orders.orWyslijOpcje:
                         RozkazWeWy<orders.ParamOpcje, orders.Opcje>(paramOpcje.DajOpcje<orders.Opcje>);
                         break;
-                    case "WyslijWersje":
+                    case orders.orWyslijWersje:
                         RozkazWy<orders.Wersja>(paramOpcje.DajWersje<orders.Wersja>);
                         break;
-                    case "WyslijInstalator":
+                    case orders.orWyslijInstalator:
                         RozkazWy<orders.Instalator>(paramOpcje.PobierzInstalator<orders.Instalator>);
                         break;
-                    case "CzytajLog":
+                    case orders.orCzytajLog:
                         RozkazWe<orders.Log>(paramOpcje.PobierzLog);
                         break;
                     // The reply goes out before the heartbeat is written. If the update throws,
                     // the terminal has already had success and the failure is only logged.
-                    case "Zyje":
+                    case orders.orZyje:
                         err = new Err();
                         sc.Send(err);
                         Zyje();
                         break;
-                    case "orWyslijZdjecia":
+                    case orders.orWyslijZdjecia:
                         RozkazWeWy<orders.ParamTowary, List<orders.Zdjecie>>(gm.WyslijZdjecia<List<orders.Zdjecie>>);
                         break;
-                    case "WyslijSkladniki":
+                    case orders.orWyslijSkladniki:
                         RozkazWeWy<orders.ParamTowary, List<orders.Skladnik>>(gm.WyslijSkladniki<List<orders.Skladnik>>);
                         break;
-                    case "WyslijSkladniki2":
+                    case orders.orWyslijSkladniki2:
                         RozkazWeWy2<orders.ParamTowary, orders.Skladnik>(gm.WyslijSkladniki<List<orders.Skladnik>>);
                         break;
                     // Nothing to dispatch; the login was already recorded by AppendToTerminals
                     // above.
-                    case "LogujTylko":
+                    case orders.orLogujTylko:
                         break;
                     // The unknown command is reported to the terminal, but Rozkaz still returns
                     // true.
@@ -290,7 +290,7 @@ namespace SerwerGT
             // Licencja calls see it, e.g. "ab-12:cd" becomes "AB12CD". This only happens when both
             // device_id and NIP are non-empty.
             login.device_id = System.Text.RegularExpressions.Regex.Replace(login.device_id.ToUpper(), "[^0-9A-Z]", "");
-            if (login.order == "LogujTylko")
+            if (login.order == orders.orLogujTylko)
             {
                 if (Terminal.pid == 0)
                 {
