@@ -179,8 +179,8 @@ namespace Tests
             new SerwerGT.sql.Ceny { podmiot = "Firma", nazwa = "Detaliczna" }.InsertOrUpdate(1);
             new SerwerGT.sql.CenyDokumenty { podmiot = "Firma", nazwa = "Cena z kolektora" }.InsertOrUpdate(21);
             new SerwerGT.sql.CenyDokumenty { podmiot = "Firma", nazwa = "Cena domyślna" }.InsertOrUpdate(20);
-            new SerwerGT.sql.FlagiPolaWlasne { podmiot = "Firma", nazwa = "Pilne", typ = 1 }.Insert();
-            new SerwerGT.sql.FlagiPolaWlasne { podmiot = "Firma", nazwa = "Uwagi kuriera", typ = 2 }.Insert();
+            new SerwerGT.sql.FlagiPolaWlasne { podmiot = "Firma", nazwa = "Pilne", typ = SerwerGT.sql.FlagiPolaWlasne.Typ.FlagaWlasna }.Insert();
+            new SerwerGT.sql.FlagiPolaWlasne { podmiot = "Firma", nazwa = "Uwagi kuriera", typ = SerwerGT.sql.FlagiPolaWlasne.Typ.PoleWlasne }.Insert();
             using (var o = new Dokumenty())
             {
                 Wybierz(o.podmiot, "Firma");

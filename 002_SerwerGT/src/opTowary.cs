@@ -541,37 +541,36 @@ namespace SerwerGT
         /// <summary>
         /// Zapisuje pole dodatkowe w towarze
         /// </summary>
-        public void ZapiszPoleDodatkowe(int idPola, string pole, ITowar T)
+        public void ZapiszPoleDodatkowe(int idPola, string pole, ITowar towarOpt)
         {
             try
             {
-                // These numbers must match the PolaDodatkowe values used when reading; fields
-                // without a case here, such as categories or VAT, are not written.
-                switch (idPola)
+                // Fields without a case here, such as categories or VAT, are not written.
+                switch ((opOrders.PolaDodatkowe)idPola)
                 {
-                    case 2://pole id_grupy
-                        T.TwGGIDNumer = Convert.ToInt32(pole);
+                    case opOrders.PolaDodatkowe.Id_Grupy:
+                        towarOpt.TwGGIDNumer = Convert.ToInt32(pole);
                         break;
-                    case 5://pole jm
-                        T.JM = pole;
+                    case opOrders.PolaDodatkowe.jm:
+                        towarOpt.JM = pole;
                         break;
-                    case 0://pole kod
-                        T.Kod = pole;
+                    case opOrders.PolaDodatkowe.Kod:
+                        towarOpt.Kod = pole;
                         break;
-                    case 12://pole kod_producenta
-                        T.ProducentKod = (pole);
+                    case opOrders.PolaDodatkowe.Kod_producenta:
+                        towarOpt.ProducentKod = pole;
                         break;
-                    case 10://pole kod_towaru_u_dostawcy
-                        T.KodDostawcy = (pole);
+                    case opOrders.PolaDodatkowe.Kod_towaru_u_dostawcy:
+                        towarOpt.KodDostawcy = pole;
                         break;
-                    case 1://pole nr_katalogowy
-                        T.NumerKat = (pole);
+                    case opOrders.PolaDodatkowe.Nr_katalogowy:
+                        towarOpt.NumerKat = pole;
                         break;
-                    case 9://pole opis
-                        T.Opis = (pole);
+                    case opOrders.PolaDodatkowe.Opis:
+                        towarOpt.Opis = pole;
                         break;
-                    case 6://pole pkwiu
-                        T.SWW = (pole);
+                    case opOrders.PolaDodatkowe.PKWiU:
+                        towarOpt.SWW = pole;
                         break;
                 }
             }

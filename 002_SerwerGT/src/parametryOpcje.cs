@@ -230,7 +230,7 @@ namespace SerwerGT
                 {
                     fpol.nazwa = rs.Fields[0].Value.ToString();
                     fpol.podmiot = podmiot;
-                    fpol.typ = 1;
+                    fpol.typ = sql.FlagiPolaWlasne.Typ.FlagaWlasna;
                     fpol.Insert();
                     rs.MoveNext();
                 }
@@ -252,7 +252,7 @@ namespace SerwerGT
                 {
                     fpol.nazwa = rs.Fields[0].Value.ToString();
                     fpol.podmiot = podmiot;
-                    fpol.typ = 2;
+                    fpol.typ = sql.FlagiPolaWlasne.Typ.PoleWlasne;
                     fpol.Insert();
                     rs.MoveNext();
                 }

@@ -266,7 +266,7 @@ namespace SerwerGT.sql
         public enum Typ { FlagaWlasna = 1, PoleWlasne = 2 }
         public string nazwa;
         public string podmiot;
-        public int typ;
+        public Typ typ;
 
         public DataTable Fill(string podmiot, Typ typ)
         {
@@ -280,7 +280,7 @@ namespace SerwerGT.sql
 
         public void Insert()
         {
-            DB.db.SQLCmd("INSERT INTO flagi_pola_wlasne (nazwa, podmiot, typ) VALUES (@p0, @p1, @p2)", nazwa, podmiot, typ);
+            DB.db.SQLCmd("INSERT INTO flagi_pola_wlasne (nazwa, podmiot, typ) VALUES (@p0, @p1, @p2)", nazwa, podmiot, (int)typ);
         }
     }
 }

@@ -14,12 +14,12 @@ namespace SerwerGT
         /// </summary>
         public static int verProtocol = 13;
         /// <summary>
-        /// Keys are PolaDodatkowe values; -1 maps to an empty name so "none" appears as a blank
+        /// Keys are PolaDodatkowe values; Zadne maps to an empty name so "none" appears as a blank
         /// choice.
         /// </summary>
         public static Dictionary<int, string> polaDodatkowe = new Dictionary<int, string>()
         { 
-            {-1,""},
+            {(int)PolaDodatkowe.Zadne,""},
             {(int)PolaDodatkowe.PKWiU,"PKWiU"},
             {(int)PolaDodatkowe.Opis,"Opis"},
             {(int)PolaDodatkowe.Podstawowy_dostawca,"Podstawowy dostawca"},
