@@ -770,7 +770,7 @@ namespace Konfig
         //               myIpFormat -formatuje zgodnie z jedynym słusznym formatem IP
 
         private static bool OnTextBlock = false;   // to jest potrzebne ze wzglądu na refresh textbox'ów
-        private static bool is2;
+        private static bool OnFocusBlock;
         bool focused;
 
         UtilFun U = new UtilFun();
@@ -1008,11 +1008,11 @@ namespace Konfig
         protected override void OnGotFocus(EventArgs e)
         {
             base.OnGotFocus(e);
-            if (is2) return;
-            is2 = true;
+            if (OnFocusBlock) return;
+            OnFocusBlock = true;
 
             // A read-only box passes the focus back to the sibling myTextBox last marked focused,
-            // keeping its selection, or to the parent if none is marked. The static is2 stops the
+            // keeping its selection, or to the parent if none is marked. The static OnFocusBlock stops the
             // Focus call from re-entering this code.
             if (ReadOnly)
             {
@@ -1046,7 +1046,7 @@ namespace Konfig
                 focused = true;
             }
 
-            is2 = false;
+            OnFocusBlock = false;
         }
 
         protected override void OnLeave(EventArgs e)

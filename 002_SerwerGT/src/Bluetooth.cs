@@ -318,8 +318,7 @@ namespace SerwerGT
         {
             var err = new threadServer.Err();
 
-            var lp = new orders.Login();
-            lp = sc.Receive<orders.Login>();
+            var lp = sc.Receive<orders.Login>();
 
             if (lp == null) { return false; }
 
@@ -638,8 +637,6 @@ namespace SerwerGT
             var bb = new byte[BUF_SIZE];
 			Array.Clear(bb, 0,BUF_SIZE);
 
-			var obj = new T();
-
 			var lng = new byte[4];
 			try
 			{
@@ -687,8 +684,7 @@ namespace SerwerGT
 			}
 
 			Array.Resize(ref bb, bi);
-			obj = new json().Deserialize<T>(bb);
-            return obj;
+			return new json().Deserialize<T>(bb);
 		}
 
 

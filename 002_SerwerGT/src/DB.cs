@@ -57,11 +57,9 @@ namespace SerwerGT
             {
                 using (SQLiteCommand cmd = Polecenie(Command, p))
                 {
-                    int a = 0;
-
-                    a = cmd.ExecuteNonQuery();
+                    int ile = cmd.ExecuteNonQuery();
                     LastTimeErr = DateTime.Now;
-                    return a;
+                    return ile;
                 }
             }
             catch(Exception e)
@@ -76,9 +74,9 @@ namespace SerwerGT
             using (SQLiteCommand cmd = Polecenie(Command, p))
             try
             {
-                var _a = cmd.ExecuteScalar();
+                var wartosc = cmd.ExecuteScalar();
                 LastTimeErr = DateTime.Now;
-                return _a;
+                return wartosc;
                 
             }
             catch

@@ -15,7 +15,7 @@ namespace SerwerGT
         {
             try
             {
-                return (T)ProtoBuf.Serializer.Deserialize<T>(new MemoryStream(bufor));
+                return ProtoBuf.Serializer.Deserialize<T>(new MemoryStream(bufor));
             }
             catch
             {

@@ -58,10 +58,7 @@ namespace SerwerGT
                     }
 
 
-                    StringBuilder sb = new StringBuilder();
-                    sb.Append(sql);
-
-                    using (SqlCommand comm = new SqlCommand(sb.ToString(), conn))
+                    using (SqlCommand comm = new SqlCommand(sql, conn))
                     {
                         using (SqlDataAdapter adapter = new SqlDataAdapter(comm))
                         {
@@ -114,12 +111,12 @@ namespace SerwerGT
             {
                 try
                 {
-                    using (XmlReader con = XmlReader.Create(opcje.o.pathXML))
+                    using (XmlReader xml = XmlReader.Create(opcje.o.pathXML))
                     {
-                        con.ReadToFollowing("sql_server");
-                        server = con.ReadElementString();
-                        con.ReadToFollowing("sql_login");
-                        user = con.ReadElementString().Split('\\')[0];
+                        xml.ReadToFollowing("sql_server");
+                        server = xml.ReadElementString();
+                        xml.ReadToFollowing("sql_login");
+                        user = xml.ReadElementString().Split('\\')[0];
                     }
                 }
                 catch

@@ -237,8 +237,7 @@ namespace SerwerGT
                 // Lines are walked from the last index down so that deleting one does not shift
                 // the lines still to be visited. Only the lines stored before the loop above are
                 // walked: the lines it added come after them and are kept.
-                int i = stare - 1;
-                for (int j = i; j >= 0; j--)
+                for (int j = stare - 1; j >= 0; j--)
                 {
                     ep = (ElementHaMag)pozycje[j];
                     if (!dokument.pozycje.Where(p => p.id == ep.ID).Any())

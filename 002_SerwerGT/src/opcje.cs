@@ -77,16 +77,15 @@ namespace SerwerGT
 				{
 					SqlDataSourceEnumerator instance = SqlDataSourceEnumerator.Instance;
 					DataTable dataSources = instance.GetDataSources();
-					DataRow[] array = dataSources.Select("InstanceName='OPTIMA'");
-					// Any failure here, including no server found (array[0] out of range), leaves
+					DataRow[] serwery = dataSources.Select("InstanceName='OPTIMA'");
+					// Any failure here, including no server found (serwery[0] out of range), leaves
 					// the server name empty.
-					serwer = string.Format("{0}\\{1}", array[0]["ServerName"].ToString(), array[0]["InstanceName"].ToString());
+					serwer = string.Format("{0}\\{1}", serwery[0]["ServerName"].ToString(), serwery[0]["InstanceName"].ToString());
 				}
 				catch
 				{
 				}
-				Program.JakiGM jakiGM = jaki;
-				if (jakiGM == Program.JakiGM.Optima)
+				if (jaki == Program.JakiGM.Optima)
 				{
 					opcje.o.hasloSQL = "PLACEHOLDER_PASSWORD";
 					opcje.o.serwerSQL = serwer;
@@ -135,18 +134,17 @@ namespace SerwerGT
 			catch
 			{
 			}
-			DataTable dTFromDB = DB.db.GetDTFromDB(string.Format("SELECT nazwa, wartosc FROM konfig WHERE nr_szablonu = {0}", opcje.nr_szablonu));
+			DataTable dt = DB.db.GetDTFromDB(string.Format("SELECT nazwa, wartosc FROM konfig WHERE nr_szablonu = {0}", opcje.nr_szablonu));
 			Type type = typeof(opcje.o);
 			System.Reflection.FieldInfo[] fields = type.GetFields();
-			System.Reflection.FieldInfo[] array = fields;
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < fields.Length; i++)
 			{
-				System.Reflection.FieldInfo fieldInfo = array[i];
+				System.Reflection.FieldInfo fieldInfo = fields[i];
 				try
 				{
 					// Fields are matched to rows by name; a missing row makes First throw, and the
 					// field keeps its current value.
-					object thisVal = dTFromDB.Select("nazwa = '" + fieldInfo.Name + "'").First<DataRow>()["wartosc"];
+					object thisVal = dt.Select("nazwa = '" + fieldInfo.Name + "'").First()["wartosc"];
 					// Only these five field types are loaded; a field of any other type keeps its
 					// value.
 					if (fieldInfo.FieldType.Name == "DateTime")
@@ -181,21 +179,21 @@ namespace SerwerGT
 			// application data, then under the user's application data.
 			if (Program.jakiGM == Program.JakiGM.Subiekt && string.IsNullOrEmpty(opcje.o.pathXML) && !Program.navireo)
 			{
-				string text = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-				text += "\\Insert\\Insert GT\\subiekt.xml";
-				if (!File.Exists(text))
+				string plik = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+				plik += "\\Insert\\Insert GT\\subiekt.xml";
+				if (!File.Exists(plik))
 				{
-					text = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-					text += "\\Insert\\Insert GT\\subiekt.xml";
-					if (!File.Exists(text))
+					plik = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+					plik += "\\Insert\\Insert GT\\subiekt.xml";
+					if (!File.Exists(plik))
 					{
-						Program.WriteLogGT("", "Brak pliku: " + text, null);
+						Program.WriteLogGT("", "Brak pliku: " + plik, null);
 						// Without the file, the path stays empty and is searched for again on the
 						// next load.
 						return;
 					}
 				}
-				opcje.o.pathXML = text;
+				opcje.o.pathXML = plik;
 				opcje.Save(new { opcje.o.pathXML });
 			}
 		}

@@ -52,11 +52,7 @@ namespace SerwerGT
                 using (SqlConnection con = new SqlConnection(builder.ConnectionString))
                 {
                     con.Open();
-                    System.Text.StringBuilder stBld = new System.Text.StringBuilder();
-                    string podmiot = "SELECT Baz_Nazwa FROM CDN.Bazy WHERE Baz_Nieaktywna=0";
-                    stBld.Append(podmiot);
-
-                    using (SqlCommand cmd = new SqlCommand(stBld.ToString(), con))
+                    using (SqlCommand cmd = new SqlCommand("SELECT Baz_Nazwa FROM CDN.Bazy WHERE Baz_Nieaktywna=0", con))
                     {
                         using (SqlDataAdapter adp = new SqlDataAdapter(cmd))
                         {

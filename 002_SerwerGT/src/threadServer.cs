@@ -199,10 +199,9 @@ namespace SerwerGT
         {
             Err err = new Err();
             sc.Send(err);
-            T wez = new T();
             // The delay stays at 300 on this socket object after the call.
             sc.delay = 300;
-            wez = sc.Receive<T>();
+            T wez = sc.Receive<T>();
             if (wez == null) return;
             t(wez, err);
             sc.Send(err);
@@ -234,8 +233,7 @@ namespace SerwerGT
         {
             Err err = new Err();
             sc.Send(err);
-            T wez = new T();
-            wez = sc.Receive<T>();
+            T wez = sc.Receive<T>();
             if (wez == null) return;
             Y wy = y(wez);
             if (wy == null)
@@ -257,8 +255,7 @@ namespace SerwerGT
         {
             Err err = new Err();
             sc.Send(err);
-            T wez = new T();
-            wez = sc.Receive<T>();
+            T wez = sc.Receive<T>();
             if (wez == null) return;
             List<Y> wy = y(wez);
             if (wy == null)
