@@ -1,6 +1,6 @@
 // Stand-in for System.Data.OleDb.OleDbDataAdapter, whose Fill of a DataTable from an ADO recordset
 // Mono does not implement; the recordset is the ADODB stand-in's (stubs/ADODB.cs). Compiled into
-// SerwerGT itself (002_SerwerGT/SerwerGT.csproj): in stubs.dll it would be ambiguous with
+// SerwerGT itself (SerwerGT/SerwerGT.csproj): in stubs.dll it would be ambiguous with
 // System.Data's class of the same name, while in the project's own compilation it is taken first.
 
 namespace System.Data.OleDb
