@@ -3,7 +3,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.IO;
 using System.Net.Sockets;
-using System.Text;
 using System.Xml;
 
 namespace SerwerGT
